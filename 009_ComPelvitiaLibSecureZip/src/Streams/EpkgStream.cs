@@ -31,10 +31,10 @@ namespace Com.Pelvitia.Lib.Secure.Zip.Streams
         {
             _baseStream = baseStream;
 
-            _length = dataEntry.DataLength;
+            _length = (long)dataEntry.DataLength;
             _position = 0;
 
-            _startPositionOfBase = dataEntry.DataPositionOfSource;
+            _startPositionOfBase = (long)dataEntry.DataPositionOfSource;
 
             _decryptor = new ZipAesDecryptor(appKey, new Salt(dataEntry.Salt));
             _decryptor.ValidateAuthCode(dataEntry.AuthCode);
@@ -151,7 +151,7 @@ namespace Com.Pelvitia.Lib.Secure.Zip.Streams
                 throw new ObjectDisposedException("Resource was disposed.");
             }
             count = (int)Math.Min(count, _length - this._position);
-            if (count < 0) return 0;
+            if (count <= 0) return 0;
 
             int bytesRead = _baseStream.Read(buffer, offset, count);
             if (bytesRead < 0)
