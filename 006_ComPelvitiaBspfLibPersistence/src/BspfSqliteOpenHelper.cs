@@ -117,6 +117,7 @@ namespace Com.Pelvitia.Bspf.Lib.Persistence
                 conn.CreateTable<Content>();
                 conn.CreateTable<ContentTagRelation>();
                 conn.CreateTable<ContentAssign>();
+                conn.Execute("CREATE TABLE IF NOT EXISTS " + DownloadState.TABLENAME + " (Id integer primary key autoincrement not null, BatchDownloadId integer, " + DownloadState.ForeignStatement + ")");
                 conn.CreateTable<DownloadState>();
                 conn.CreateTable<BatchDownload>();
                 conn.CreateTable<UserServerSetting>();

@@ -1,5 +1,4 @@
 using System;
-using UtilityLib.Lib.Persistence;
 using Com.Pelvitia.Bspf.Lib.Persistence.Dao.Storage;
 using Com.Pelvitia.Bspf.Lib.Persistence.Dao.Storage.Impl;
 using SQLite;

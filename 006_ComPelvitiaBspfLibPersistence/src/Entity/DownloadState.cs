@@ -11,13 +11,18 @@ namespace Com.Pelvitia.Bspf.Lib.Persistence.Entity
     /// <summary>
     /// コンテンツのダウンロード履歴を保存するテーブルのレコードに対応するクラス
     /// </summary>
-    [Table(TABLENAME, ForeignStatement = "FOREIGN KEY(BatchDownloadId) REFERENCES batch_downloads (Id) ON DELETE CASCADE"), DataContract]
+    [Table(TABLENAME), DataContract]
     public class DownloadState : AbsBspfEntity
     {
         /// <summary>
         /// テーブル名
         /// </summary>
         public const string TABLENAME = "download_states";
+
+        /// <summary>
+        /// 外部キー制約（一括ダウンロードの削除で連鎖削除）。テーブル作成時に BspfSqliteOpenHelper が付与する。
+        /// </summary>
+        public const string ForeignStatement = "FOREIGN KEY(BatchDownloadId) REFERENCES batch_downloads (Id) ON DELETE CASCADE";
 
         /// <summary>
         /// フィールド名: UserId

@@ -3,8 +3,6 @@ using System.Text;
 
 using SQLite;
 
-using AppUtil.ExceptionSupport;
-using Velvitia.Commons.Logger;
 
 namespace Com.Pelvitia.Bspf.Lib.Persistence.Entity
 {

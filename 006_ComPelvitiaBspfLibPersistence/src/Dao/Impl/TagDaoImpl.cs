@@ -23,7 +23,7 @@ namespace Com.Pelvitia.Bspf.Lib.Persistence.Dao.Impl {
                 // user's tags and shared tags match.
                 return Query().Where(t => t.UserId == null && names.Contains<string>(t.TagName));
             } else {
-                return Query().Where(t => (t.UserId.Value == userId.Value || t.UserId == null) && names.Contains<string>(t.TagName));
+                return Query().Where(t => (t.UserId == userId || t.UserId == null) && names.Contains<string>(t.TagName));
             }
         }
 

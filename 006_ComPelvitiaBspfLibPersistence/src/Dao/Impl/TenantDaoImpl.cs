@@ -3,7 +3,6 @@ using System.Linq;
 using SQLite;
 
 using Com.Pelvitia.Bspf.Lib.Persistence.Entity;
-using Com.Pelvitia.Bspf.Lib.Util.Logger;
 
 
 namespace Com.Pelvitia.Bspf.Lib.Persistence.Dao.Impl {

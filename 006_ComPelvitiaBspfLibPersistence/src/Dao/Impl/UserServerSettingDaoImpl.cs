@@ -1,8 +1,6 @@
 using Com.Pelvitia.Bspf.Lib.Persistence.Entity;
 using SQLite;
 using System;
-using SQLite.Impl.Host;
-using Com.Pelvitia.Bspf.Lib.Util.Logger;
 
 namespace Com.Pelvitia.Bspf.Lib.Persistence.Dao.Impl {
     /// <summary>
