@@ -57,3 +57,19 @@ namespace Com.Pelvitia.Bspf.Lib {
         }
     }
 }
+
+namespace Com.Pelvitia.Bspf.Lib {
+    /// <summary>タグ種別。</summary>
+    public enum TagType {
+        /// <summary>ユーザー個別のタグ</summary>
+        INDIVIDUAL = 1,
+        /// <summary>共通のタグ</summary>
+        COMMON = 2,
+    }
+
+    /// <summary>サーバー種別。</summary>
+    public enum ServerType {
+        /// <summary>クラウド上のサーバー（既定）</summary>
+        BserverOnCloud = 1,
+    }
+}

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using Com.Pelvitia.Bspf.Lib.Logic;
 using Com.Pelvitia.Bspf.Mpdlr.Common;
-using Com.Pelvitia.Bspf.Mpdlr.Common.UpdateIF;
+using static Com.Pelvitia.Bspf.Mpdlr.Common.UpdateIF;
 
 namespace Com.Pelvitia.Bspf.Lib.Dto
 {
@@ -49,9 +49,9 @@ namespace Com.Pelvitia.Bspf.Lib.Dto
         private void Process()
         {
             var status = UpdateChecker.ExecuteUpdate(ModuleResponses);
-            if (status != UpdateStatus.Complete)
+            if (status != UpdateStatus.SUCCESS)
             {
-                // Any status other than Complete aborts here, before CommandLineArgument is
+                // Any status other than SUCCESS aborts here, before CommandLineArgument is
                 // produced.
                 throw new Exception("Download failure as " + status + ".");
             }

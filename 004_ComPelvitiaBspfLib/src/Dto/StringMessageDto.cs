@@ -1,5 +1,4 @@
 using System;
-using Com.Pelvitia.Bspf.Lib.Resources;
 
 namespace Com.Pelvitia.Bspf.Lib.Dto
 {

@@ -1,6 +1,7 @@
 using Com.Pelvitia.Bspf.Lib.Cms.Dto;
 using Com.Pelvitia.Bspf.Lib.Persistence;
 using Com.Pelvitia.Bspf.Lib.Persistence.CDef;
+using CDef = Com.Pelvitia.Bspf.Lib.Persistence.CDef;
 using Com.Pelvitia.Bspf.Lib.Persistence.Dao;
 using Com.Pelvitia.Bspf.Lib.Persistence.Entity;
 using Com.Pelvitia.Bspf.Lib.Util;
@@ -11,15 +12,6 @@ using System.Threading.Tasks;
 using System.Windows;
 using log4net;
 using log4net.Util;
-using Com.Pelvitia.Mbb.Lib.ManagedPocketMbaNative;
-using Com.Pelvitia.Mbb.Lib.ManagedPocketMbaNative.WWW;
-using Com.Pelvitia.Mbb.Lib.ManagedPocketMbaNative.Sok;
-using Com.Pelvitia.Mbb.Lib.ManagedPocketMbaNative.WXH;
-using Com.Pelvitia.Mbb.Lib.Core.Logic;
-using Com.Pelvitia.Mbb.Lib.Core;
-using Com.Pelvitia.Mbb.Lib.Const;
-using Com.Pelvitia.Mbb.Lib.PortalUpdate;
-using Com.Pelvitia.Bspf.Lib.Jsi;
 
 namespace Com.Pelvitia.Bspf.Lib.Logic
 {

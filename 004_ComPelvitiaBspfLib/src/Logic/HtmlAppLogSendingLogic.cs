@@ -1,5 +1,4 @@
 using Com.Pelvitia.Bspf.Lib.Cms;
-using Com.Pelvitia.Bspf.Lib.Common;
 using Com.Pelvitia.Bspf.Lib.Dto;
 using Com.Pelvitia.Bspf.Lib.Persistence;
 using Com.Pelvitia.Bspf.Lib.Persistence.Entity;

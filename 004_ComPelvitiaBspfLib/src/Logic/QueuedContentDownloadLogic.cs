@@ -7,6 +7,7 @@ using Newtonsoft.Json.Linq;
 using Com.Pelvitia.Bspf.Lib.Cms;
 using Com.Pelvitia.Bspf.Lib.Dto;
 using Com.Pelvitia.Bspf.Lib.Persistence;
+using CDef = Com.Pelvitia.Bspf.Lib.Persistence.CDef;
 using _Ent = Com.Pelvitia.Bspf.Lib.Persistence.Entity;
 using Com.Pelvitia.Bspf.Lib.Persistence.Entity;
 using Com.Pelvitia.Bspf.Lib.Persistence.Entity.Log;

@@ -6,7 +6,6 @@ using System.Security.Cryptography;
 using System.Threading;
 using System.Threading.Tasks;
 using Com.Pelvitia.Bspf.Lib.Util;
-using Com.Pelvitia.Bspf.Lib.Util.Extension;
 using Com.Pelvitia.Bspf.Mpdlr.Common;
 using log4net;
 
@@ -103,7 +102,7 @@ namespace Com.Pelvitia.Bspf.Lib.Logic
                 else
                 {
                     Logger.Error("GetUpdateModuleList ERROR");
-                    return UpdateIF.UpdateStatus.UPDATE_ERR;
+                    return UpdateIF.UpdateStatus.ERROR_UNEXPECTED;
                 }
             }
             //バージョンアップ処理
@@ -160,7 +159,7 @@ namespace Com.Pelvitia.Bspf.Lib.Logic
                 if (destPath == null)
                 {
                     Logger.ErrorFormat("保存先ディレクトリ外のファイル名のため、ダウンロードできません：{0}", module.FileName);
-                    return UpdateIF.UpdateStatus.UPDATE_ERR;
+                    return UpdateIF.UpdateStatus.ERROR_UNEXPECTED;
                 }
                 // 保存しようとしているモジュールが既に存在し、ハッシュチェックにパスすればダウンロードをスキップする
                 if (File.Exists(destPath) && module.CheckSum.ToLower() == GetMD5HashString(destPath))
@@ -175,7 +174,7 @@ namespace Com.Pelvitia.Bspf.Lib.Logic
                 if (!isSuccess)
                 {
                     Logger.ErrorFormat("ファイルをダウンロードできませんでした：{0}", module.FileName);
-                    return UpdateIF.UpdateStatus.UPDATE_ERR;
+                    return UpdateIF.UpdateStatus.ERROR_UNEXPECTED;
                 }
                 else
                 {
@@ -193,17 +192,17 @@ namespace Com.Pelvitia.Bspf.Lib.Logic
                         {
                             Logger.ErrorFormat("ファイルをダウンロードできませんでした：{0}", module.FileName);
                         }
-                        return UpdateIF.UpdateStatus.UPDATE_ERR;
+                        return UpdateIF.UpdateStatus.ERROR_UNEXPECTED;
                     }
                     // モジュールファイルをハッシュチェック
                     if (!CheckHash(module, destPath))
                     {
-                        return UpdateIF.UpdateStatus.CHECKSUM_ERR;
+                        return UpdateIF.UpdateStatus.ERROR_CHECK_SUM;
                     }
                     Logger.InfoFormat("ファイルのダウンロード完了：{0}", module.FileName);
                 }
             }
-            return UpdateIF.UpdateStatus.NORMAL_END;
+            return UpdateIF.UpdateStatus.SUCCESS;
         }
         private static void DownloadCompleted(BzResponse response)
         {
@@ -236,7 +235,7 @@ namespace Com.Pelvitia.Bspf.Lib.Logic
                 if (destPath == null)
                 {
                     Logger.ErrorFormat("保存先ディレクトリ外のファイル名のため、ダウンロードできません：{0}", module.FileName);
-                    return UpdateIF.UpdateStatus.UPDATE_ERR;
+                    return UpdateIF.UpdateStatus.ERROR_UNEXPECTED;
                 }
                 // 保存しようとしているモジュールが既に存在し、ハッシュチェックにパスすればダウンロードをスキップする
                 if (File.Exists(destPath) && module.CheckSum.ToLower() == GetMD5HashString(destPath))
@@ -250,7 +249,7 @@ namespace Com.Pelvitia.Bspf.Lib.Logic
                 if (resp.IsError() || !resp.Downloaded)
                 {
                     Logger.ErrorFormat("ファイルをダウンロードできませんでした：{0}", module.FileName);
-                    return UpdateIF.UpdateStatus.UPDATE_ERR;
+                    return UpdateIF.UpdateStatus.ERROR_UNEXPECTED;
                 }
 
                 // モジュールファイルをハッシュチェック。本来ハッシュチェック成功するはずのに失敗なら 206は無視し再ダウンロードでリトライ
@@ -264,24 +263,24 @@ namespace Com.Pelvitia.Bspf.Lib.Logic
                         if (resp.IsError() || !resp.Downloaded)
                         {
                             Logger.ErrorFormat("リトライでファイルをダウンロードできませんでした：{0}", module.FileName);
-                            return UpdateIF.UpdateStatus.UPDATE_ERR;
+                            return UpdateIF.UpdateStatus.ERROR_UNEXPECTED;
                         }
 
                         // モジュールファイルをハッシュチェック（リトライ）
                         if (!CheckHash(module, destPath))
                         {
-                            return UpdateIF.UpdateStatus.CHECKSUM_ERR;
+                            return UpdateIF.UpdateStatus.ERROR_CHECK_SUM;
                         }
                     }
                     else
                     {
-                        return UpdateIF.UpdateStatus.CHECKSUM_ERR;
+                        return UpdateIF.UpdateStatus.ERROR_CHECK_SUM;
                     }
                 }
 
                 Logger.InfoFormat("ファイルのダウンロード完了：{0}", module.FileName);
             }
-            return UpdateIF.UpdateStatus.NORMAL_END;
+            return UpdateIF.UpdateStatus.SUCCESS;
         }
 
         /// <summary>

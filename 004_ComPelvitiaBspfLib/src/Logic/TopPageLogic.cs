@@ -2,7 +2,6 @@ namespace Com.Pelvitia.Bspf.Lib.Logic
 {
     using Com.Pelvitia.Bspf.Lib.Cms;
     using Com.Pelvitia.Bspf.Lib.Dto;
-    using Com.Pelvitia.Bspf.Lib.Exception;
     using Com.Pelvitia.Bspf.Lib.Persistence.Entity;
     using Com.Pelvitia.Bspf.Lib.Util;
     using Newtonsoft.Json;

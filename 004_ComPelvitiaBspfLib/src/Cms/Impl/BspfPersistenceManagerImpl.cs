@@ -1,7 +1,4 @@
-using Com.Pelvitia.Bspf.Lib.Cache;
-using Com.Pelvitia.Bspf.Lib.Io;
 using Com.Pelvitia.Bspf.Lib.Persistence;
-using Com.Pelvitia.Bspf.Lib.Persistence.Impl;
 using Com.Pelvitia.Bspf.Lib.Persistence.Entity;
 using Com.Pelvitia.Bspf.Lib.Dto;
 using log4net;

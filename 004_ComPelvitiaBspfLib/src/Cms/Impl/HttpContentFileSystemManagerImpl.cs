@@ -9,8 +9,6 @@ using Com.Pelvitia.Bspf.Lib.Util;
 using log4net;
 using Com.Pelvitia.Bspf.Lib.Resource;
 using Com.Pelvitia.Bspf.Lib.Dto;
-using Com.Pelvitia.Bspf.Lib.Dto.Param;
-using Com.Pelvitia.Bspf.Lib.Resources.Messages.Errors;
 
 namespace Com.Pelvitia.Bspf.Lib.Cms.Impl
 {
@@ -349,7 +347,7 @@ namespace Com.Pelvitia.Bspf.Lib.Cms.Impl
             if(archive != null)
             {
                 // 暗号化されているかどうか
-                using(var decoder = await Com.Pelvitia.Lib.Secure.Zip.EpkgDecoder.OpenAsync(archive.FullName))
+                using(var decoder = await Com.Pelvitia.Lib.Secure.Zip.EpkgDecoder.OpenAsync(archive.FullName, null))
                 {
                     if(await decoder.IsEpkg())
                     {

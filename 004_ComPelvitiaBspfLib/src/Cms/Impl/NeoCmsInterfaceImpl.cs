@@ -20,7 +20,6 @@ using Com.Velvitia.Lib.Common.Util;
 using Newtonsoft.Json.Linq;
 using Com.Pelvitia.Bspf.Lib.Cms.Dto;
 using log4net;
-using Com.Pelvitia.Bspf.Lib.Persistence.Entity.Easy;
 using System.Collections;
 using System.Diagnostics;
 
@@ -496,7 +495,7 @@ namespace Com.Pelvitia.Bspf.Lib.Cms.Impl
                             var tag = new Tag()
                             {
                                 TagName = s,
-                                TagType = (int)TagType.INDIVIDUAL,
+                                TagType = (int)TagType.COMMON,
                             };
                             arr.Add(tag);
                         }

@@ -4,8 +4,6 @@ using System.Linq;
 using Com.Pelvitia.Bspf.Lib.Dto;
 using Com.Pelvitia.Bspf.Lib.Persistence.Entity;
 using Com.Pelvitia.Bspf.Lib.Persistence.Dao;
-using Com.Pelvitia.Bspf.Lib.Utility;
-using Com.Pelvitia.Bspf.Lib.Dto.Response;
 
 namespace Com.Pelvitia.Bspf.Lib.Cms.Impl
 {

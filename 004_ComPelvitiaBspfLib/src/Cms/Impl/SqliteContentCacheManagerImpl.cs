@@ -7,7 +7,6 @@ using Com.Pelvitia.Bspf.Lib.Persistence.CDef;
 using Com.Pelvitia.Bspf.Lib.Persistence.Dao;
 using Com.Pelvitia.Bspf.Lib.Persistence.Entity;
 using Com.Pelvitia.Bspf.Lib.Util;
-using Com.Pelvitia.Bspf.Lib.Utility;
 
 namespace Com.Pelvitia.Bspf.Lib.Cms.Impl
 {

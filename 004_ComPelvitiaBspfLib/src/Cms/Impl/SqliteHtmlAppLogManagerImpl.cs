@@ -15,7 +15,7 @@ namespace Com.Pelvitia.Bspf.Lib.Cms.Impl
     /// </summary>
     public class SqliteHtmlAppLogManagerImpl : AbsSqliteCacheManagerImpl<HtmlAppLog>, IHtmlAppLogManager
     {
-        public SqliteHtmlAppLogManagerImpl(Cms.IBspfContext c) : base(c) { }
+        public SqliteHtmlAppLogManagerImpl(IBspfContext c) : base(c) { }
 
         /// <summary>
         /// DAO を取得します。

@@ -4,22 +4,14 @@ using System.Diagnostics;
 using System.IO;
 using System.Threading.Tasks;
 using System.Windows;
-using Com.Pelvitia.Bspf.Lib.Cms.Utility;
 using Com.Pelvitia.Bspf.Lib.Cordova;
 using Com.Pelvitia.Bspf.Lib.Dto;
-using Com.Pelvitia.Bspf.Lib.Exception;
-using Com.Pelvitia.Bspf.Lib.Log;
-using Com.Pelvitia.Bspf.Lib.Log.Utility;
 using Com.Pelvitia.Bspf.Lib.Logic;
-using Com.Pelvitia.Bspf.Lib.Persistence.Bean;
 using Com.Pelvitia.Bspf.Lib.Persistence.CDef;
 using Com.Pelvitia.Bspf.Lib.Persistence.Entity;
 using Com.Pelvitia.Bspf.Lib.Persistence.Entity.Log;
-using Com.Pelvitia.Bspf.Lib.Persistence.FileSystem;
 using Com.Pelvitia.Bspf.Lib.Util;
 using log4net;
-using PortalUpdateLib;
-using UtilityLib;
 
 namespace Com.Pelvitia.Bspf.Lib.Cms.Impl {
     public class Win8WebViewManagerImpl : IWebViewManager, IDisposable {
@@ -130,7 +122,7 @@ namespace Com.Pelvitia.Bspf.Lib.Cms.Impl {
         /// login page. An online anonymous user gets the server's login page.
         /// </summary>
         public async Task LoadTopPage(bool historyFlag = true) {
-            ContentCacheManager cacheManager = Context.PersistenceManager.ContentCacheManager;
+            IContentCacheManager cacheManager = Context.PersistenceManager.ContentCacheManager;
 
 
             var server = Context.Server;

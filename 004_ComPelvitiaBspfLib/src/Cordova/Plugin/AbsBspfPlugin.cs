@@ -11,7 +11,6 @@ using Com.Pelvitia.Cordova.Lib;
 using Com.Pelvitia.Cordova.Lib.Commands;
 using Com.Pelvitia.Cordova.Lib.Util;
 
-using Com.Pelvitia.Bspf.Lib.Util;
 
 namespace Com.Pelvitia.Bspf.Lib.Cordova.Plugin {
 	/// <summary>

@@ -46,7 +46,7 @@ namespace Com.Pelvitia.Bspf.Lib.Cordova.Plugin {
 				{
 					// unknown exception
 					ActionResponseStatusCode retCode = (e is System.Net.Http.HttpRequestException || e is System.Net.WebException) ? ActionResponseStatusCode.STATUS_CODE_FAILED_BAD_GATEWAY
-						: ActionResponseStatusCode.STATUS_CODE_FAILED_INTERNAL_SERVER_ERROR;
+						: ActionResponseStatusCode.STATUS_CODE_FAILED_SERVER_ERROR;
 
 					Status = new ActionResponseStatus()
 					{

@@ -8,7 +8,7 @@ using log4net;
 using Newtonsoft.Json;
 
 using Com.Pelvitia.Cordova.Lib;
-using Com.Pelvitia.Cordova.Lib.Util;
+using JsonUtil = Com.Pelvitia.Cordova.Lib.Util.JsonUtil;
 using Com.Pelvitia.Bspf.Lib.Cms;
 using Com.Pelvitia.Bspf.Lib.Persistence.Entity;
 using Com.Pelvitia.Bspf.Lib.Util;

@@ -8,7 +8,6 @@ using System.Collections.Generic;
 using Com.Pelvitia.Bspf.Lib.Dto;
 using Com.Pelvitia.Bspf.Lib.Util;
 using System.Threading.Tasks;
-using Com.Pelvitia.Bspf.Lib.Const;
 using Com.Pelvitia.Bspf.Lib.Service.Daemon;
 
 namespace Com.Pelvitia.Bspf.Lib.Service.Daemon
@@ -110,7 +109,7 @@ namespace Com.Pelvitia.Bspf.Lib.Service.Daemon
         {
             //更新対象モジュールのダウンロード
             UpdateIF.UpdateStatus status = logic.ExecuteUpdate(updateAvailable);
-            if (status != UpdateIF.UpdateStatus.DownloadCompleted)
+            if (status != UpdateIF.UpdateStatus.SUCCESS)
             {
                 Logger.Warn("Downloading update module failed (" + status + ")");
                 return false;

@@ -1,6 +1,3 @@
-using Com.Pelvitia.Bspf.Lib.Common.Data;
-using Com.Pelvitia.Bspf.Lib.Common.Log;
-using Com.Pelvitia.Bspf.Lib.Service.Http.Data;
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -12,6 +12,6 @@ namespace Com.Pelvitia.Bspf.Lib.Service.Http
         /// Handles a local HTTP request by filling res, so the handler writes into res rather than
         /// returning a new response.
         /// </summary>
-        Task Handle(HttpRequestMessage req, HttpResponseMessage res, IBspfWebContext context);        
+        Task Handle(HttpRequestMessage req, HttpResponseMessage res, IBspfWebContext context = null);      
     }
 }

@@ -1,5 +1,4 @@
 using Com.Pelvitia.Bspf.Lib.Cms;
-using Com.Pelvitia.Bspf.Lib.Constant;
 using Com.Pelvitia.Bspf.Lib.Util;
 using log4net;
 using Newtonsoft.Json.Linq;
@@ -13,7 +12,6 @@ using System.Net;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Threading.Tasks;
-using UtilityLib.AssemblyResource;
 
 namespace Com.Pelvitia.Bspf.Lib.Service.Http
 {

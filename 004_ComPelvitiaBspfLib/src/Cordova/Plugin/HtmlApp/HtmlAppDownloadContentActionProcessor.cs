@@ -71,7 +71,7 @@ namespace Com.Pelvitia.Bspf.Lib.Cordova.Plugin.HtmlApp
             {
                 string batchUuid = null;
                 
-                var result = await Context.CreateCmsInterface(Context.Server).GetContents(Context.LoginInfo, aa.Argument.ContentIdCode, null);
+                var result = await Context.CreateCmsInterface(Context.Server).GetContents(Context.LoginInfo, aa.Argument.ContentIdCode, null, null);
                 // Only the first server error is reported, formatted as "code:message".
                 if (result.Errors != null && 0 < result.Errors.Count)
                 {

@@ -5,26 +5,14 @@ using log4net;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
-using Com.Pelvitia.Bspf.Ui.Comn;
-using Com.Pelvitia.Bspf.Ui.Comn.Plugin.Action.Datatype;
-using Com.Pelvitia.Bspf.Ui.Comn.Plugin.Action.Processor;
 
 using Com.Pelvitia.Bspf.Lib.Cms;
-using Com.Pelvitia.Bspf.Lib.Cms.Content;
-using Com.Pelvitia.Bspf.Lib.Cms.Menu;
 using Com.Pelvitia.Bspf.Lib.Dto;
-using Com.Pelvitia.Bspf.Lib.Exception;
 using Com.Pelvitia.Bspf.Lib.Persistence;
 using Com.Pelvitia.Bspf.Lib.Persistence.Entity;
 using Com.Pelvitia.Bspf.Lib.Persistence.Entity.Log;
-using Com.Pelvitia.Bspf.Lib.Persistence.Entity.Menu;
-using Com.Pelvitia.Bspf.Lib.Persistence.Entity.Session;
-using Com.Pelvitia.Bspf.Lib.RunInfoStore;
 using Com.Pelvitia.Bspf.Lib.Util;
 using CDef = Com.Pelvitia.Bspf.Lib.Persistence.CDef;
-using Com.Pelvitia.Bspf.Lib.Cordova.Plugin.ActionPluginHandler;
-using Com.Pelvitia.Bspf.Lib.BaseProcessing.Receive;
-using Com.Pelvitia.Bspf.Lib.Engine;
 
 namespace Com.Pelvitia.Bspf.Lib.Cordova.Plugin.HtmlApp
 {

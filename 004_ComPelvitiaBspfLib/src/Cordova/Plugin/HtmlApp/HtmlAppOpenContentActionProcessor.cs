@@ -68,7 +68,7 @@ namespace Com.Pelvitia.Bspf.Lib.Cordova.Plugin.HtmlApp
             {
                 try
                 {
-                    var result = await Context.CreateCmsInterface(Context.Server).GetContents(Context.LoginInfo, aa.Argument.ContentIdCode, null);
+                    var result = await Context.CreateCmsInterface(Context.Server).GetContents(Context.LoginInfo, aa.Argument.ContentIdCode, null, null);
                     if (result.Errors != null && 0 < result.Errors.Count)
                     {
                         return new BasicActionResponse<object>(aa)

@@ -9,7 +9,6 @@ using Com.Pelvitia.Bspf.Lib.Persistence.Entity;
 using Com.Pelvitia.Bspf.Lib.Dto;
 using Com.Pelvitia.Bspf.Lib.Cms;
 using Com.Pelvitia.Bspf.Lib.Util;
-using Com.Pelvitia.Bspf.Lib.Cms.Daemon;
 
 namespace Com.Pelvitia.Bspf.Lib.Cordova.Plugin.Main
 {

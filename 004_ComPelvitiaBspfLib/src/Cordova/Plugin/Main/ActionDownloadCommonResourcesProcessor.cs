@@ -7,7 +7,6 @@ using Com.Pelvitia.Bspf.Lib.Persistence.Entity;
 using Com.Pelvitia.Bspf.Lib.Dto;
 using Com.Pelvitia.Bspf.Lib.Util;
 using Com.Pelvitia.Bspf.Lib.Logic;
-using Com.Pelvitia.Bspf.Lib.Persistence.Cache;
 
 namespace Com.Pelvitia.Bspf.Lib.Cordova.Plugin.Main
 {

@@ -1,6 +1,5 @@
 using log4net;
 using Com.Pelvitia.Bspf.Lib.Cms;
-using Com.Pelvitia.Bspf.Lib.Cordova.Plugin.Main.Exceptions;
 using Com.Pelvitia.Bspf.Lib.Logic;
 using Com.Pelvitia.Bspf.Lib.Util;
 using System;

@@ -2,7 +2,6 @@ using System;
 using System.Runtime.Serialization;
 using System.Threading.Tasks;
 using Com.Pelvitia.Bspf.Lib.Cms;
-using Com.Pelvitia.Bspf.Lib.Cordova.Plugin.Main.Exceptions;
 using log4net;
 
 namespace Com.Pelvitia.Bspf.Lib.Cordova.Plugin.Main
@@ -49,13 +48,13 @@ namespace Com.Pelvitia.Bspf.Lib.Cordova.Plugin.Main
             Context.WebViewManager.ClearHistory();
 
             //トップページへ
-            await Context.WebViewManager.MoveTo(new Dto.WebPageDto(Context)
+            await Context.WebViewManager.MoveTo(new Lib.Dto.WebPageDto(Context)
             {
                 Content = content
             }, true);
 
             //ログイン完了メッセージを送信する
-            Context.Service.SendBspfMessage(new Dto.BspfMessageArgs(Context, "Com.Pelvitia.Bspf.Lib.Dto.BspfMessageArgs.MSG_LOGIN_FINISHED", null));
+            Context.Service.SendBspfMessage(new Lib.Dto.BspfMessageArgs(Context, "Com.Pelvitia.Bspf.Lib.Dto.BspfMessageArgs.MSG_LOGIN_FINISHED", null));
 
             //可能ならログ送信も開始する
             ExecuteLogSending();

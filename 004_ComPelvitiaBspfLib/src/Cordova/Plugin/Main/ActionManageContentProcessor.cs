@@ -2,6 +2,7 @@ using Com.Pelvitia.Bspf.Lib.Cordova.Plugin.Dto;
 using Com.Pelvitia.Bspf.Lib.Cordova.Plugin.HtmlApp;
 using Com.Pelvitia.Bspf.Lib.Persistence;
 using Com.Pelvitia.Bspf.Lib.Persistence.CDef;
+using CDef = Com.Pelvitia.Bspf.Lib.Persistence.CDef;
 using Com.Pelvitia.Bspf.Lib.Persistence.Entity;
 using System;
 using System.Collections.Generic;

@@ -5,7 +5,6 @@ using System.Runtime.Remoting.Messaging;
 using System.Runtime.CompilerServices;
 
 
-using EpkgDecoderLib.EpkgPackage;
 
 using log4net;
 using log4net.Repository;
@@ -15,11 +14,6 @@ using log4net.Repository.Hierarchy;
 using Com.Pelvitia.Bspf.Lib.Cms;
 using Com.Pelvitia.Bspf.Lib.Util;
 using Com.Pelvitia.Bspf.Lib.Dto;
-using Com.Pelvitia.Bspf.Lib.Page;
-using Com.Pelvitia.Bspf.Lib.Entity;
-using Com.Pelvitia.Bspf.Lib.Cordova.Plugin.Page;
-using Com.Pelvitia.Bspf.Lib.Request;
-using Com.Pelvitia.Bspf.Lib.Entity.Epkg;
 
 
 namespace Com.Pelvitia.Bspf.Lib.Cordova.Plugin.Main
@@ -83,7 +77,7 @@ namespace Com.Pelvitia.Bspf.Lib.Cordova.Plugin.Main
                             // not-found status instead of being attempted.
                             if (!this.Context.WebViewManager.CanGoBack)
                             {
-                                throw new PageLoadFailureException("Cannot go back", null, ActionResponseStatusCode.STATUS_CODE_FAILED_NOT_FOUND);
+                                throw new PageLoadFailureException("Cannot go back", null, (int)ActionResponseStatusCode.STATUS_CODE_FAILED_NOT_FOUND);
                             }
                             this.Context.WebViewManager.GoBack();
                         }
@@ -100,7 +94,7 @@ namespace Com.Pelvitia.Bspf.Lib.Cordova.Plugin.Main
                             // status.
                             if (!this.Context.WebViewManager.CanGoForward)
                             {
-                                throw new PageLoadFailureException("Cannot go forward", null, ActionResponseStatusCode.STATUS_CODE_FAILED_NOT_FOUND);
+                                throw new PageLoadFailureException("Cannot go forward", null, (int)ActionResponseStatusCode.STATUS_CODE_FAILED_NOT_FOUND);
                             }
                             this.Context.WebViewManager.GoForward();
                         }

@@ -7,7 +7,6 @@ using Com.Pelvitia.Bspf.Lib.Persistence.Entity;
 using System.Linq;
 using System.Runtime.Serialization;
 using System.Collections.Generic;
-using Com.Pelvitia.Bspf.Lib.Persistence.Util.Criteria;
 
 namespace Com.Pelvitia.Bspf.Lib.Cordova.Plugin.Main
 {

@@ -1,5 +1,4 @@
 using Com.Pelvitia.Bspf.Lib.Cms;
-using Com.Pelvitia.Bspf.Lib.Cordova.Plugin.Main.Exceptions;
 using System.Runtime.Serialization;
 
 namespace Com.Pelvitia.Bspf.Lib.Cordova.Plugin.Main
