@@ -1,4 +1,3 @@
-using DocViewer.DocGen;
 using log4net;
 using System;
 using System.IO;

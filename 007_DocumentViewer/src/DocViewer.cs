@@ -472,8 +472,8 @@ namespace DocumentViewer
 			{
 				return size;
 			}
-			size.width = engine.getPageWidth(page);
-			size.height = engine.getPageHeight(page);
+			size.width = engine.getScaledWidth();
+			size.height = engine.getScaledHeight();
 			return size;
 		}
 
