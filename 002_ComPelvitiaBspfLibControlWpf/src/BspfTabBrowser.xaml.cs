@@ -8,17 +8,13 @@ using System.Windows;
 using Com.Pelvitia.Bspf.Lib.Control;
 using Com.Pelvitia.Bspf.Lib.Persistence.Entity;
 using Com.Pelvitia.Bspf.Lib.Dto;
-using Com.Pelvitia.Bspf.Lib.Greet;
 using Com.Pelvitia.Bspf.Lib.Resource.Resources;
 using log4net;
 using Com.Pelvitia.Bspf.Lib.Cordova;
 using System.Windows.Threading;
 using Com.Pelvitia.Bspf.Lib.Util;
-using Com.Pelvitia.Bspf.ExtensionMethods.StringExt;
-using Systems.ExtensionMethods.Diagnostics.DiagnosticsExt;
 using Com.Pelvitia.Bspf.Lib.Cms;
 using System.Windows.Media.Animation;
-using Systems.ExtensionMethods;
 
 namespace Com.Pelvitia.Bspf.Lib.ControlWpf
 {

@@ -81,6 +81,21 @@ namespace Com.Pelvitia.Bspf.Lib
         int IntervalSkipSecondsContentCheckFromServer { get; set; }
 
         /// <summary>
+        /// 待機時間強制化設定
+        /// </summary>
+        int WaitMode { get; set; }
+
+        /// <summary>
+        /// アプリケーションログ退避日数
+        /// </summary>
+        int JNLKeepDays { get; set; }
+
+        /// <summary>
+        /// ログレベル（"debug"、"info"、"warn"、"error"）
+        /// </summary>
+        string LogLevel { get; set; }
+
+        /// <summary>
         /// CMS-APIのバージョン
         /// </summary>
         string VersionCmsApi { get; set; }

@@ -10,7 +10,6 @@ using Com.Pelvitia.Bspf.Lib.Dto;
 using Com.Pelvitia.Bspf.Lib.Logic;
 using Com.Pelvitia.Bspf.Lib.Resource.Resources;
 using Com.Pelvitia.Bspf.Lib.Util;
-using Com.Pelvitia.Bspf.Lib.Util.Login;
 
 namespace Com.Pelvitia.Bspf.Lib.ControlWpf.Setting
 {

@@ -288,6 +288,33 @@ namespace Com.Pelvitia.Bspf.Lib.Dto
         }
 
         /// <summary>
+        /// 待機時間強制化設定
+        /// </summary>
+        public int WaitMode
+        {
+            get { return GetSetting<int>("WaitMode", 0); }
+            set { this.Data["WaitMode"] = value; }
+        }
+
+        /// <summary>
+        /// アプリケーションログ退避日数
+        /// </summary>
+        public int JNLKeepDays
+        {
+            get { return GetSetting<int>("JNLKeepDays", 0); }
+            set { this.Data["JNLKeepDays"] = value; }
+        }
+
+        /// <summary>
+        /// ログレベル
+        /// </summary>
+        public string LogLevel
+        {
+            get { return GetSetting<string>("LogLevel", "info"); }
+            set { this.Data["LogLevel"] = value; }
+        }
+
+        /// <summary>
         /// CMSのAPIのバージョン指定 (BSPF-4020-1006)
         /// </summary>
         public string VersionCmsApi

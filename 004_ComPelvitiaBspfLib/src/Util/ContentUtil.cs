@@ -171,26 +171,29 @@ namespace Com.Pelvitia.Bspf.Lib.Util
 
         public static bool IsInternalDocViewerSupported(Uri uri)
         {
-            return HasExtension(uri, DocumentExtensions);
+            return HasExtension(uri?.OriginalString, DocumentExtensions);
         }
 
         public static bool IsInternalMediaPlayerSupported(Uri uri)
         {
-            return HasExtension(uri, VideoExtensions) || IsAudio(uri);
+            return HasExtension(uri?.OriginalString, VideoExtensions) || IsAudio(uri?.OriginalString);
         }
 
-        public static bool IsAudio(Uri uri)
+        public static bool IsAudio(string url)
         {
-            return HasExtension(uri, AudioExtensions);
+            return HasExtension(url, AudioExtensions);
         }
 
-        private static bool HasExtension(Uri uri, string[] extensions)
+        /// <summary>
+        /// URLのパス部分（クエリとフラグメントを除く）の拡張子が一覧にあるか（大文字小文字を区別しない）。
+        /// </summary>
+        private static bool HasExtension(string url, string[] extensions)
         {
-            if (uri == null)
+            if (string.IsNullOrEmpty(url))
             {
                 return false;
             }
-            var path = uri.IsAbsoluteUri ? uri.AbsolutePath : uri.OriginalString.Split('?')[0];
+            var path = url.Split('?', '#')[0];
             return extensions.Contains(Path.GetExtension(path).ToLowerInvariant());
         }
     }

@@ -1,5 +1,7 @@
 namespace WPCordovaClassLib.Cordova.Commands
 {
+    using Com.Pelvitia.Cordova.Lib;
+    using Com.Pelvitia.Cordova.Lib.Commands;
     using System.Diagnostics.CodeAnalysis;
 
     /// <summary>Provide API for application.</summary>

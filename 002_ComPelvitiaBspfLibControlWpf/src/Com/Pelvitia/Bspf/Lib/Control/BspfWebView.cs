@@ -379,13 +379,13 @@ namespace Com.Pelvitia.Bspf.Lib.Control
             try {
                 if (Context.WebViewManager.HistoryManager.IsIgnore(e.Url)) {
                     e.Cancel = true;
-                    if (Context.WebViewManager.HistoryManager.Navigation == Bspf.Lib.Cms.WebPageHistoryManager.BrowserNavigation.BACK) GoBack();
-                    else if (Context.WebViewManager.HistoryManager.Navigation == Bspf.Lib.Cms.WebPageHistoryManager.BrowserNavigation.FORWARD) GoForward();
-                    Context.WebViewManager.HistoryManager.Navigation = Bspf.Lib.Cms.WebPageHistoryManager.BrowserNavigation.NONE;
+                    if (Context.WebViewManager.HistoryManager.Navigation == Bspf.Lib.Cms.WebPageHistoryManager.BrowserNavigation.Back) GoBack();
+                    else if (Context.WebViewManager.HistoryManager.Navigation == Bspf.Lib.Cms.WebPageHistoryManager.BrowserNavigation.Forward) GoForward();
+                    Context.WebViewManager.HistoryManager.Navigation = Bspf.Lib.Cms.WebPageHistoryManager.BrowserNavigation.Browse;
                     return;
                 }
 
-                Context.WebViewManager.HistoryManager.Navigation = Bspf.Lib.Cms.WebPageHistoryManager.BrowserNavigation.NONE;
+                Context.WebViewManager.HistoryManager.Navigation = Bspf.Lib.Cms.WebPageHistoryManager.BrowserNavigation.Browse;
 
                 // Non-target URLs skip the state updates below, but Navigating is still raised in
                 // finally with e as it stands, including Cancel.
@@ -555,13 +555,13 @@ namespace Com.Pelvitia.Bspf.Lib.Control
         /// </summary>
         public bool GoBack()
         {
-            this.Invoke(new Action(() => { try { Context.WebViewManager.HistoryManager.Navigation = Com.Pelvitia.Bspf.Lib.Cms.WebPageHistoryManager.BrowserNavigation.BACK; Browser.GoBack(); } catch {} }));
+            this.Invoke(new Action(() => { try { Context.WebViewManager.HistoryManager.Navigation = Com.Pelvitia.Bspf.Lib.Cms.WebPageHistoryManager.BrowserNavigation.Back; Browser.GoBack(); } catch {} }));
             return true;
         }
 
         public bool GoForward()
         {
-            this.Invoke(new Action(() => { try { Context.WebViewManager.HistoryManager.Navigation = Com.Pelvitia.Bspf.Lib.Cms.WebPageHistoryManager.BrowserNavigation.FORWARD; Browser.GoForward(); } catch { } }));
+            this.Invoke(new Action(() => { try { Context.WebViewManager.HistoryManager.Navigation = Com.Pelvitia.Bspf.Lib.Cms.WebPageHistoryManager.BrowserNavigation.Forward; Browser.GoForward(); } catch { } }));
             return true;
         }
         
