@@ -44,7 +44,7 @@ namespace Com.Pelvitia.Bspf.App {
             AppDomain.CurrentDomain.Load("BSPFCordovaPlugins");
 
             // Enable Advanced Concurrency
-            SQLite3.Config(SQLite3.ConfigOption.Serialized);
+            SQLitePCL.raw.sqlite3_config((int)SQLite3.ConfigOption.Serialized);
 
             // Perform setting upgrade.
             if (Com.Pelvitia.Bspf.Properties.Settings.Default.IsSettingUpdateRequired) {

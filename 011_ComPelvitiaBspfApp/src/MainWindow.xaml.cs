@@ -351,7 +351,7 @@ namespace Com.Pelvitia.Bspf.App
             bool isShowErrorMessageError = true;
             // ApiExecute requests come from API calls rather than from the user directly, so their
             // failures are logged without message boxes.
-            if (arg.ArgumentType == ApplicationArgument.ArgumentTypeValue.ApiExecute)
+            if (arg.ArgumentType == ApplicationArgument.ArgumentTypeValue.ContentApi)
             {
                 isShowErrorMessageError = false;
             }
@@ -376,12 +376,12 @@ namespace Com.Pelvitia.Bspf.App
                 {
                     Content = content
                 };
-                if (arg.ArgumentType == ApplicationArgument.ArgumentTypeValue.ApiExecute)
+                if (arg.ArgumentType == ApplicationArgument.ArgumentTypeValue.ContentApi)
                 {
                     page.IsNewTab = true;
                     page.IsContentApi = true;
                 }
-                page.IsContentApi = (arg.ArgumentType == ApplicationArgument.ArgumentTypeValue.ApiExecute);
+                page.IsContentApi = (arg.ArgumentType == ApplicationArgument.ArgumentTypeValue.ContentApi);
 
                 await this.Service.ContextMain.WebViewManager.MoveTo(page, true);
 
@@ -843,7 +843,7 @@ namespace Com.Pelvitia.Bspf.App
             ApplicationArgument argument = ApplicationArgument.CreateFromUriScheme(arg);
             // Marking the argument as ApiExecute makes it open in a new tab and suppresses error
             // dialogs.
-            argument.ArgumentType = ApplicationArgument.ArgumentTypeValue.ApiExecute;
+            argument.ArgumentType = ApplicationArgument.ArgumentTypeValue.ContentApi;
             Logger.Debug("OpenConentArgument = " + arg);
             this.Dispatcher.Invoke(() =>
             {

@@ -45,7 +45,7 @@ namespace Com.Pelvitia.Bspf.Lib.Cms
         /// </summary>
         /// <param name="wdto"></param>
         /// <returns></returns>
-        Task MoveTo(WebPageDto wdto, bool historyFlag = true);
+        Task MoveTo(WebPageDto wdto, bool isHideLoadingOnCompleted = true);
 
         /// <summary>
         /// CookieManager上の、サーバセッション情報(JSESSIONID)を取得します。
@@ -59,9 +59,9 @@ namespace Com.Pelvitia.Bspf.Lib.Cms
         Task NotifyOfflineModeChanged(bool offline);
 
         /// <summary>
-        /// With historyFlag false the move to the top page is left out of the history.
+        /// With isHideLoadingOnCompleted (the implementation's historyFlag) false the move to the top page is left out of the history.
         /// </summary>
-        Task LoadTopPage(bool historyFlag = true);
+        Task LoadTopPage(bool isHideLoadingOnCompleted = true);
 
         void ClearHistory();
         void GoBack();

@@ -18,6 +18,7 @@ using Com.Pelvitia.Bspf.Lib.Dto;
 using Com.Pelvitia.Bspf.Lib.Resource;
 using Com.Pelvitia.Bspf.Lib.Resource.Resources;
 using Com.Pelvitia.Bspf.Lib.Util;
+using CDef = Com.Pelvitia.Bspf.Lib.Persistence.CDef;
 using log4net;
 
 namespace Com.Pelvitia.Bspf.App.ControlWpf

@@ -3,7 +3,6 @@ using System;
 namespace Com.Pelvitia.Bspf.App.ControlWpf
 {
     using System.Windows.Input;
-    using Com.Pelvitia.Bspf.Presentation.Uil.Framework;
 
     public partial class LoadingWindow : System.Windows.Window
     {
