@@ -125,6 +125,23 @@ namespace Bspf.Tests
 		public readonly StubServer Server;
 		internal TestService Service { get; private set; }
 
+		/// <summary>
+		/// The client reads its version and its assets beside its entry assembly; a test domain has none,
+		/// so this test program (built beside the client's files) is made the entry assembly.
+		/// </summary>
+		static TestEnvironment()
+		{
+			if (System.Reflection.Assembly.GetEntryAssembly() == null)
+			{
+				AppDomain.CurrentDomain.ExecuteAssembly(typeof(TestEnvironment).Assembly.Location);
+			}
+		}
+
+		/// <summary>Entry point that only serves as the entry assembly (see the static constructor).</summary>
+		public static void Main()
+		{
+		}
+
 		public TestEnvironment()
 		{
 			Directory.CreateDirectory(Dir); if (Environment.GetEnvironmentVariable("BSPF_TEST_LOG") != null) log4net.Config.BasicConfigurator.Configure();

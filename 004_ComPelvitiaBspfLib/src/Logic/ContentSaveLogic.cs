@@ -92,7 +92,7 @@ namespace Com.Pelvitia.Bspf.Lib.Logic {
         return dbContent;
       }
 
-      var rtnContent = await this.SaveAndRegisterContent(login, archive);
+      var rtnContent = await this.SaveAndRegisterContent(login, archive, uuid);
 
       return rtnContent;
 
@@ -131,7 +131,7 @@ namespace Com.Pelvitia.Bspf.Lib.Logic {
       return rtn;
     }
 
-    private async Task<Content> SaveAndRegisterContent(LoginUserDto login, FileInfo file) {
+    private async Task<Content> SaveAndRegisterContent(LoginUserDto login, FileInfo file, string requestedUuid = null) {
       var fs = await base.Context.ContentFileSystemManager.CreateFileSystem(file, login, this.Server);
       if (fs == null) {
         return null;
@@ -140,8 +140,9 @@ namespace Com.Pelvitia.Bspf.Lib.Logic {
       try {
         var manifest = await fs.CreateManifest();
         var id = manifest.Id;
-        // The stored UUID is taken from the manifest rather than from the requested UUID.
-        var uuid = ContentUtil.GetUuid(id.ToString(), manifest.ContentType);
+        // A content requested by its UUID (such as "f-root") is stored under that UUID; one requested
+        // otherwise (by code) is stored under the UUID its manifest gives.
+        var uuid = requestedUuid ?? ContentUtil.GetUuid(id.ToString(), manifest.ContentType);
         rtn = await base.Context.ContentFileSystemManager.Save(uuid, file, manifest, login, this.Server);
       }finally {
         // A null result means the archive could not be saved, either because saving returned null

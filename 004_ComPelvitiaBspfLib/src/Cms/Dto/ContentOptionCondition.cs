@@ -41,13 +41,15 @@ namespace Com.Pelvitia.Bspf.Lib.Cms.Dto {
         /// パラメータに指定された条件をクエリーに対して適用する。
         /// </summary>
         /// <param name="query">適用対象クエリー</param>
-        public virtual void ApplyQuery(IEnumerable<Content> query) {
+        /// <returns>条件を適用したクエリー</returns>
+        public virtual SQLite.TableQuery<Content> ApplyQuery(SQLite.TableQuery<Content> query) {
             if (Offset != null) {
-                query.Skip(Offset.Value);
+                query = query.Skip(Offset.Value);
             }
             if (Limit != null) {
-                query.Take(Limit.Value);
+                query = query.Take(Limit.Value);
             }
+            return query;
         }
 
         /// <summary>結果セット取得後の行フィルター。</summary>

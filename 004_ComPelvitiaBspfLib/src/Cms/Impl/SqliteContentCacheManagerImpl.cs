@@ -174,9 +174,7 @@ namespace Com.Pelvitia.Bspf.Lib.Cms.Impl
 			IEnumerable<Content> listOfOption = null;
 			IContentTagRelationDao tagRelDao = Context.PersistenceManager.SqlHelper.GetContentTagRelationDao ();
 			foreach (ContentOptionCondition oc in optionConditions) {
-				// ApplyQuery's result is not assigned back to q, so any narrowing it returns is
-				// not used here.
-				oc.ApplyQuery (q);
+				q = oc.ApplyQuery (q);
 				Func<Content, bool> pred = oc.GetPredicate (tagRelDao);
 				if (pred != null) {
 					if (listOfOption == null) {
@@ -297,7 +295,7 @@ namespace Com.Pelvitia.Bspf.Lib.Cms.Impl
 			}
 			IContentTagRelationDao tagRelDao = Context.PersistenceManager.SqlHelper.GetContentTagRelationDao ();
 			foreach (ContentOptionCondition oc in optionConditions) {
-				oc.ApplyQuery (q);
+				q = oc.ApplyQuery (q);
 				Func<Content, bool> pred = oc.GetPredicate (tagRelDao);
 				if (pred != null) {
 					// The predicate cannot be turned into SQL, so each one narrows the list in

@@ -49,9 +49,10 @@ namespace Com.Pelvitia.Bspf.Lib.Service.Daemon
                 try
                 {
                     Logger.Info("Start content status updating process.");
-                    // The status update task is stored as CurrentTask but not awaited here, and
-                    // expired content deletion runs alongside it.
+                    // The status update task is stored as CurrentTask and awaited, so expired content
+                    // deletion below also removes the contents it has just marked deleted.
                     this.CurrentTask = Context.TaskManager.ExecuteContentStatusUpdate();
+                    await this.CurrentTask;
 
                     CleanupLogic cleanup = new CleanupLogic(this.Context);
 
