@@ -341,8 +341,7 @@ namespace Com.Pelvitia.Bspf.Lib.Cms.Impl {
             else {
                 Uri uri = new Uri(url);
                 ContentAssign ch = Context.PersistenceManager.ContentAssignManager.AssignHost(wdto.Content);
-                string query = uri.Query;
-                url = "http://" + ch.HostName + ":" + ch.Port + uri.AbsolutePath + (string.IsNullOrEmpty(query) ? "" : "?" + query);
+                url = "http://" + ch.HostName + ":" + ch.Port + uri.PathAndQuery;
                 LoadPage(url, wdto.Content, "new");
             }
         }

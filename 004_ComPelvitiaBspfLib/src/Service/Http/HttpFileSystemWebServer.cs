@@ -4,6 +4,7 @@ using Com.Pelvitia.Bspf.Lib.Persistence.Entity;
 using log4net;
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -27,6 +28,12 @@ namespace Com.Pelvitia.Bspf.Lib.Service.Http
         protected static readonly byte[] BODY_NOTFOUND = Encoding.UTF8.GetBytes("Not Found");
 
         protected readonly TcpListener SocketListener;
+
+        /// <summary>
+        /// Listeners of the loopback hosts 127.0.0.2 to 127.0.0.100, on which each HTML application is
+        /// served from a host of its own (see SqliteContentAssignManagerImpl).
+        /// </summary>
+        protected readonly IList<TcpListener> AppHostListeners;
 
         public readonly int Port;
 
@@ -61,14 +68,17 @@ namespace Com.Pelvitia.Bspf.Lib.Service.Http
             RequestHandler = handler;
             // Binding to IPAddress.Loopback means only processes on this machine can connect.
             SocketListener = new TcpListener(IPAddress.Loopback, port);
+            AppHostListeners = Enumerable.Range(2, 99).Select(i => new TcpListener(IPAddress.Parse("127.0.0." + i), port)).ToList();
         }
 
         public void Start()
         {
             // A backlog of 100 lets pending connections queue while earlier ones are still being
             // answered.
-            SocketListener.Start(100);
             _running = true;
+            foreach (var listener in new[] { SocketListener }.Concat(AppHostListeners))
+            {
+            listener.Start(100);
             _listenTask = Task.Run(async () =>
             {
                 try
@@ -77,7 +87,7 @@ namespace Com.Pelvitia.Bspf.Lib.Service.Http
                     {
                         try
                         {
-                            Socket client = await SocketListener.AcceptSocketAsync();
+                            Socket client = await listener.AcceptSocketAsync();
                             if (client == null) continue;
 #pragma warning disable CS4014 // この呼び出しを待たないため、現在のメソッドの実行は、呼び出しが完了する前に続行します
                             // Not awaited on purpose, so the loop can accept the next socket at
@@ -106,6 +116,7 @@ namespace Com.Pelvitia.Bspf.Lib.Service.Http
                     Logger.Error("Error", e);
                 }
             });
+            }
         }
 
         public void Dispose()
@@ -116,6 +127,7 @@ namespace Com.Pelvitia.Bspf.Lib.Service.Http
                 // exits instead of accepting again.
                 _running = false;
                 SocketListener.Stop();
+                foreach (var listener in AppHostListeners) listener.Stop();
             }
             catch
             {

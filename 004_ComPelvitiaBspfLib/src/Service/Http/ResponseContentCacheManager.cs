@@ -234,11 +234,11 @@ namespace Com.Pelvitia.Bspf.Lib.Service.Http {
         }
 
         private string LoadCDefJson() {
-            // Scans every loaded assembly for AbsCDef subclasses; GetTypes throws if any assembly
-            // has types that cannot be loaded.
+            // Scans every loaded assembly for AbsCDef subclasses; of an assembly with types that
+            // cannot be loaded (a dependency missing), the loadable ones are scanned.
             var typeList =
                 AppDomain.CurrentDomain.GetAssemblies()
-                    .SelectMany(t => t.GetTypes())
+                    .SelectMany(t => { try { return t.GetTypes(); } catch (ReflectionTypeLoadException e) { return e.Types.Where(x => x != null).ToArray(); } })
                     .Where(x => x.IsClass && x.IsSubclassOf(typeof(AbsCDef)));
 
             var sb = new StringBuilder(10240);

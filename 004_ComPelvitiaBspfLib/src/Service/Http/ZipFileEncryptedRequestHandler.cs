@@ -91,7 +91,7 @@ namespace Com.Pelvitia.Bspf.Lib.Service.Http
                 using (BufferedStream s = new BufferedStream(await decoder.OpenStreamForReadAsync(relPath), 0x2000))
                 {
                     byte[] bufArchive = new byte[s.Length];
-                    s.Read(bufArchive, 0, bufArchive.Length);
+                    for (int n, read = 0; read < bufArchive.Length && (n = s.Read(bufArchive, read, bufArchive.Length - read)) > 0; read += n) { }
                     s.Dispose();
                     result = new ByteArrayContent(bufArchive);
                     result.Headers.ContentLength = bufArchive.Length;
@@ -126,7 +126,7 @@ namespace Com.Pelvitia.Bspf.Lib.Service.Http
             else
             {
                 byte[] bufArchive = new byte[length];
-                bStream.Read(bufArchive, 0, bufArchive.Length);
+                for (int n, read = 0; read < bufArchive.Length && (n = bStream.Read(bufArchive, read, bufArchive.Length - read)) > 0; read += n) { }
                 bStream.Dispose();
                 result = new ByteArrayContent(bufArchive);
             }

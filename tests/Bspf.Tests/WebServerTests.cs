@@ -1,0 +1,91 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Threading.Tasks;
+using Com.Pelvitia.Bspf.Lib.Logic;
+using Xunit;
+
+namespace Bspf.Tests
+{
+	public class WebServerTests : IDisposable
+	{
+		readonly TestEnvironment env = new TestEnvironment();
+		readonly HttpClient http = new HttpClient();
+
+		public void Dispose() { http.Dispose(); env.Dispose(); }
+
+		async Task<TestService> LoggedIn()
+		{
+			var service = env.Start();
+			service.WebServer.Start();
+			await service.UpdateConnectability(false);
+			env.Login("alice", "alice-pass");
+			return service;
+		}
+
+		string Local(TestService service, string path) { return "http://127.0.0.1:" + service.WebServer.Port + path; }
+
+		static string Asset(string path) { return File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "assets", path)); }
+
+		[Fact]
+		public async Task ServesLocalPagesAndFrameworkScripts()
+		{
+			var service = env.Start();
+			// As AppBspfService registers the app's pages (beside the entry assembly).
+			service.WebServer.ScrambleManager.Register(new Com.Pelvitia.Bspf.Lib.Service.Http.ScrambledPathInfo(
+				new DirectoryInfo(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "assets", "www")), "local"));
+			service.WebServer.Start();
+
+			foreach (var page in new[] { "login.html", "downloadedContentList.html", "batchDownloadList.html", "downloadingStateList.html", "contentAssignList.html" })
+			{
+				Assert.Equal(Asset(Path.Combine("www", page)), await http.GetStringAsync(Local(service, "/local/" + page)));
+			}
+			var cordova = await http.GetStringAsync(Local(service, "/local/js/lib/v3.0/cordova.js"));
+			Assert.Contains("callbackFromNative", cordova);
+			Assert.Contains("cordova.define(\"cordova/channel\"", cordova);
+			var resources = await http.GetStringAsync(Local(service, "/local/js/lib/v3.0/bspf_resources.js"));
+			Assert.Contains("\"title_confirm\" : \"確認\"", resources);
+			Assert.Contains("ContentStatus : {", resources);
+			Assert.Contains("\"11\" : \"DL 済\"", resources);
+			Assert.Equal(HttpStatusCode.OK, (await http.GetAsync(Local(service, "/__status/"))).StatusCode);
+		}
+
+		[Fact]
+		public async Task ServesSavedContentsWhole()
+		{
+			var service = await LoggedIn();
+			var context = service.ContextMain;
+			foreach (var uuid in new[] { "c-101", "c-102" })
+			{
+				var content = await new ContentSaveLogic(context).Execute(uuid, context.LoginInfo);
+				var fs = await context.ContentFileSystemManager.CreateFileSystem(content, context.LoginInfo, context.Server);
+				var file = uuid == "c-101" ? "img/photo.bin" : "prices.txt";
+				var served = await http.GetByteArrayAsync(fs.GetRelativeUri(file));
+				Assert.Equal(File.ReadAllBytes(Path.Combine(env.DataDir, "items", uuid, file)), served);
+				var missing = await http.GetAsync(fs.GetRelativeUri("missing.txt"));
+				Assert.Equal(HttpStatusCode.NotFound, missing.StatusCode);
+				Assert.Equal(content.ContentName, (await fs.CreateManifest()).Name);
+			}
+		}
+
+		[Fact]
+		public async Task ServesHtmlAppsOnTheirOwnLoopbackHostsAndCommonMaterials()
+		{
+			var service = await LoggedIn();
+			var context = service.ContextMain;
+			await new CommonResourceLogic(new TopPageLogic(context)).Update();
+			var content = await new ContentSaveLogic(context).Execute("c-101", context.LoginInfo);
+			var fs = await context.ContentFileSystemManager.CreateFileSystem(content, context.LoginInfo, context.Server);
+			var assign = context.PersistenceManager.ContentAssignManager.AssignHost(content);
+			Assert.Equal("127.0.0.2", assign.HostName);
+
+			var page = new Uri(fs.GetRelativeUri("index.html"));
+			var onAppHost = "http://" + assign.HostName + ":" + assign.Port + page.PathAndQuery;
+			Assert.Contains("Product app", await http.GetStringAsync(onAppHost));
+			var css = "http://" + assign.HostName + ":" + assign.Port + new Uri(fs.GetRelativeUri("__static/css/common.css")).PathAndQuery;
+			Assert.Contains("font-family", await http.GetStringAsync(css));
+		}
+	}
+}
