@@ -96,10 +96,82 @@ namespace Stubs.Server
 			return true;
 		}
 
-		/// <summary>Requests outside the API; false when the path is not one of them.</summary>
+		/// <summary>Requests outside the API (the self-update server); false when the path is not one of them.</summary>
 		private bool ServeOther(StubContext c, string method, string path)
 		{
-			return false;
+			if (method != "POST" || path != "/update/index.act")
+			{
+				return false;
+			}
+			// The multipart part "requestData" holds the request XML.
+			var body = ReadBody(c);
+			var request = new System.Xml.XmlDocument { XmlResolver = null };
+			request.LoadXml(body.Substring(body.IndexOf("<?xml"), body.IndexOf("</agentRequest>") - body.IndexOf("<?xml") + "</agentRequest>".Length));
+			Func<string, string> value = name => request.SelectSingleNode("//data//*[local-name()='" + name + "']")?.InnerText;
+			var command = request.SelectSingleNode("//rq_body/command_name").InnerText;
+			var modulesDir = Path.Combine(dataDir, "modules");
+			var modules = JArray.Parse(File.ReadAllText(Path.Combine(modulesDir, "modules.json")));
+			var result = new StringBuilder();
+			if (command == "GET_UPD_MODULE_LIST")
+			{
+				long current = long.Parse(value("version_no") ?? value("VersionNo") ?? "0");
+				var package = value("package_name") ?? value("PackageName");
+				foreach (var m in modules.Where(m => (long)m["version_no"] > current && (string)m["package_name"] == package))
+				{
+					var file = Path.Combine(modulesDir, "files", Path.GetFileName((string)m["file_name"]));
+					string md5;
+					using (var hash = MD5.Create()) md5 = string.Concat(hash.ComputeHash(File.ReadAllBytes(file)).Select(b => b.ToString("x2")));
+					result.Append("<module>")
+						.Append(Element("update_server_url", Origin + "/update/index.act")).Append(Element("update_version_no", (string)m["version_no"]))
+						.Append(Element("package_name", package)).Append(Element("file_path", Path.GetFileName(file)))
+						.Append(Element("file_name", (string)m["file_name"])).Append(Element("check_sum", md5))
+						.Append(Element("file_size", new FileInfo(file).Length.ToString())).Append(Element("update_title", (string)m["update_title"]))
+						.Append(Element("update_messeage", (string)m["update_message"])).Append("</module>");
+				}
+			}
+			else if (command == "GET_MODULE")
+			{
+				var file = Path.Combine(modulesDir, "files", Path.GetFileName(value("file_path") ?? ""));
+				if (File.Exists(file))
+				{
+					ReplyFile(c, file, "application/octet-stream");
+					return true;
+				}
+				ReplyXml(c, 404, "");
+				return true;
+			}
+			else if (command == "PUT_UPD_RESULT")
+			{
+				lock (this)
+				{
+					var results = UpdateResults;
+					results.Add(new JObject { ["package_name"] = value("package_name"), ["version_no"] = value("version_no"), ["status"] = int.Parse(value("status")) });
+					File.WriteAllText(Path.Combine(dataDir, "update_results.json"), results.ToString());
+				}
+			}
+			ReplyXml(c, 200, result.ToString());
+			return true;
+		}
+
+		/// <summary>The update results the client has reported.</summary>
+		public JArray UpdateResults
+		{
+			get
+			{
+				var file = Path.Combine(dataDir, "update_results.json");
+				return File.Exists(file) ? JArray.Parse(File.ReadAllText(file)) : new JArray();
+			}
+		}
+
+		private static string Element(string name, string text)
+		{
+			return "<" + name + ">" + System.Security.SecurityElement.Escape(text ?? "") + "</" + name + ">";
+		}
+
+		private static void ReplyXml(StubContext c, int statusCode, string payload)
+		{
+			Reply(c, 200, "<?xml version=\"1.0\" encoding=\"UTF-8\"?><responseData><rs_header><version>1.0</version></rs_header><rs_body><result><cmn>"
+				+ Element("status_code", statusCode.ToString()) + "</cmn>" + payload + "</result></rs_body></responseData>", "application/xml");
 		}
 
 		/// <summary>The logs the client has sent, of one kind ("htmlapp_logs" or "operation_logs").</summary>

@@ -151,7 +151,7 @@ namespace Com.Pelvitia.Bspf.Lib.Logic
                 int len = serverUrl.IndexOf("/update/index.act");
                 if (0 < len)
                 {
-                    serverUrl = serverUrl.Substring(0, len);
+                    serverUrl = serverUrl.Substring(0, len + 1);
                 }
                 this.updateIF.SetServerURL(serverUrl);
 
@@ -227,7 +227,7 @@ namespace Com.Pelvitia.Bspf.Lib.Logic
                 int len = serverUrl.IndexOf("/update/index.act");
                 if (0 < len)
                 {
-                    serverUrl = serverUrl.Substring(0, len);
+                    serverUrl = serverUrl.Substring(0, len + 1);
                 }
                 this.updateIF.SetServerURL(serverUrl);
 
