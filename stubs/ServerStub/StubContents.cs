@@ -64,7 +64,7 @@ namespace Stubs.Server
 				{
 					["total_size"] = all.Sum(m => (long)m["size"]),
 					["self"] = self,
-					["resources"] = c.Request.Url.Query.Contains("include_list=false") ? new JArray() : new JArray(all),
+					["resources"] = new JArray(all),
 				});
 			}
 			else if (method == "GET" && path == "messages")

@@ -77,17 +77,23 @@ namespace Bspf.Tests
 			var callbackId = service + Guid.NewGuid().ToString("N");
 			var args = Newtonsoft.Json.JsonConvert.SerializeObject(new[] { argumentJson });
 			ScriptInterface.Notify(service + "/" + action + "/" + callbackId + "/" + args);
+			return WaitFor(callbackId, seconds);
+		}
+
+		/// <summary>Waits for the first script that names the text (a callback).</summary>
+		public string WaitFor(string text, int seconds = 20)
+		{
 			var end = DateTime.Now.AddSeconds(seconds);
 			while (DateTime.Now < end)
 			{
 				lock (Scripts)
 				{
-					var script = Scripts.FirstOrDefault(s => s.Contains("\"" + callbackId + "\""));
+					var script = Scripts.FirstOrDefault(s => s.Contains(text));
 					if (script != null) return script;
 				}
 				Thread.Sleep(20);
 			}
-			throw new TimeoutException("No answer to " + service + "/" + action);
+			throw new TimeoutException("No script names " + text);
 		}
 
 		public void ExecScript(string script) { lock (Scripts) Scripts.Add(script); }

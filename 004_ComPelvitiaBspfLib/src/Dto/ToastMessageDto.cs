@@ -20,5 +20,12 @@ namespace Com.Pelvitia.Bspf.Lib.Dto {
 			// Display length defaults to 5000, assumed to be milliseconds.
 			this.Length = 5000;
 		}
+
+		/// <summary>
+		/// The message text, which the main window shows.
+		/// </summary>
+		public override string ToString() {
+			return Message;
+		}
 	}
 }

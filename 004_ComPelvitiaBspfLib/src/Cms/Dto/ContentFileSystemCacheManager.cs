@@ -157,13 +157,13 @@ namespace Com.Pelvitia.Bspf.Lib.Cms.Dto {
             }
             if (lst.Count > 0) {
                 // Lists grow at the tail, so the head is the oldest entry for this key. It is
-                // disposed before being removed.
+                // removed before being disposed, since disposing takes it out of the cache too.
                 var ret = lst.First.Value;
+                lst.RemoveFirst();
+                KeyMap.Remove(ret);
                 if (!ret.IsDisposed) {
                     ret.Dispose();
                 }
-                lst.RemoveFirst();
-                KeyMap.Remove(ret);
             }
             if (lst.Count <= 0) {
                 // Empty lists are removed so that lookups for the key find no entry at all.
@@ -184,11 +184,11 @@ namespace Com.Pelvitia.Bspf.Lib.Cms.Dto {
             var ret = new List<IContentFileSystem>(lst.Count);
             while (lst.Count > 0) {
                 var a = lst.First.Value;
+                lst.RemoveFirst();
+                KeyMap.Remove(a);
                 if (!a.IsDisposed) {
                     a.Dispose();
                 }
-                lst.RemoveFirst();
-                KeyMap.Remove(a);
 
                 ret.Add(a);
             }

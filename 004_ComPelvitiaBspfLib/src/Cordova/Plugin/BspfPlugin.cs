@@ -57,8 +57,17 @@ namespace Com.Pelvitia.Bspf.Lib.Cordova.Plugin {
 		protected override void HandleException(Exception exc, string callbackId, IActionProcessor proc, string arg)
 		{
 			// The argument is parsed again to recover the event id for the error response. A
-			// malformed argument throws out of this handler.
-			BasicActionArgument<object> ac = PluginUtil.ParseCommandOption<object>(arg);
+			// malformed argument has none, so the plain error answer of the base class is sent.
+			BasicActionArgument<object> ac;
+			try
+			{
+				ac = PluginUtil.ParseCommandOption<object>(arg);
+			}
+			catch (Exception)
+			{
+				base.HandleException(exc, callbackId, proc, arg);
+				return;
+			}
 
 			if (exc is BspfWebException)
 			{

@@ -38,6 +38,7 @@ namespace Com.Pelvitia.Bspf.Lib.Cordova.Plugin.Main
         public override IActionResponse Execute(string callbackId, string args)
         {
             var reqArgs = PluginUtil.ParseCommandOption<ShowToastArgument>(args);
+            Context.WebViewManager.ShowMessage(new Lib.Dto.ToastMessageDto { Message = reqArgs.Argument == null ? null : reqArgs.Argument.Message });
 
             return new BasicActionResponse<object>(reqArgs);
         }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 
 using Com.Pelvitia.Cordova.Lib.Commands;
 
@@ -55,12 +56,20 @@ namespace Com.Pelvitia.Cordova.Lib
 		private static Type FindType(string service, string ns)
 		{
 			var types = AppDomain.CurrentDomain.GetAssemblies()
-				.SelectMany(a => { try { return a.GetTypes(); } catch { return new Type[0]; } })
-				.Where(x => x.IsClass && !x.IsAbstract && typeof(BaseCommand).IsAssignableFrom(x))
+				.SelectMany(a => { try { return a.GetTypes(); } catch (ReflectionTypeLoadException e) { return e.Types; } })
+				.Where(x => x != null)
 				.ToList();
-			return types.FirstOrDefault(x => x.FullName == ns + "." + service)
-				?? types.FirstOrDefault(x => x.Name == service)
-				?? types.FirstOrDefault(x => x.Name == service + "Plugin");
+			// Names are compared first, so that only the candidates are loaded to check their base.
+			foreach (var name in new[] { ns + "." + service, service, service + "Plugin" })
+			{
+				var found = types.FirstOrDefault(x => (x.FullName == name || x.Name == name)
+					&& x.IsClass && !x.IsAbstract && typeof(BaseCommand).IsAssignableFrom(x));
+				if (found != null)
+				{
+					return found;
+				}
+			}
+			return null;
 		}
 	}
 }
