@@ -172,7 +172,11 @@ namespace Bspf.Tests
 		{
 			var sessionId = LoginPage(login, password);
 			Service.Browser.Navigate(Server.Origin + "/public");
-			return Service.Browser.Call("Bspf", "bspfInit", "{\"argument\":{\"afterLoggedIn\":true,\"sessionId\":\"" + sessionId + "\",\"isLocal\":false}}");
+			var script = Service.Browser.Call("Bspf", "bspfInit", "{\"argument\":{\"afterLoggedIn\":true,\"sessionId\":\"" + sessionId + "\",\"isLocal\":false}}");
+			// The login starts a content status update in the background; it is let finish first.
+			Thread.Sleep(500);
+			while (Service.ContentStatusUpdateDaemon.CurrentTask != null) Thread.Sleep(50);
+			return script;
 		}
 
 		public string LoginPage(string login, string password)

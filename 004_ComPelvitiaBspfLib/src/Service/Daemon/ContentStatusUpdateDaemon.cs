@@ -50,9 +50,10 @@ namespace Com.Pelvitia.Bspf.Lib.Service.Daemon
                 {
                     Logger.Info("Start content status updating process.");
                     // The status update task is stored as CurrentTask and awaited, so expired content
-                    // deletion below also removes the contents it has just marked deleted.
+                    // deletion below also removes the contents it has just marked deleted. It is null
+                    // when an update is already running elsewhere.
                     this.CurrentTask = Context.TaskManager.ExecuteContentStatusUpdate();
-                    await this.CurrentTask;
+                    if (this.CurrentTask != null) await this.CurrentTask;
 
                     CleanupLogic cleanup = new CleanupLogic(this.Context);
 
