@@ -113,11 +113,7 @@ namespace Com.Pelvitia.Bspf.Lib.Persistence.Entity
 
         public static string GetIdInCmsFromUuid(string uuid)
         {
-            if (string.IsNullOrEmpty(uuid) || uuid.Length < 3)
-            {
-                return null;
-            }
-            return uuid.Substring(2);
+            return Util.EntityUtil.GetIdInCms(uuid);
         }
 
         /// <summary>
