@@ -71,6 +71,21 @@ namespace Bspf.Tests
 		}
 
 		[Fact]
+		public async Task ServesContentsSavedAsFolders()
+		{
+			// A portal without an archive key sends plain zip packages, which are saved extracted.
+			var portal = Path.Combine(env.DataDir, "portal.json");
+			File.WriteAllText(portal, File.ReadAllText(portal).Replace("\"stub-archive-key\"", "\"\""));
+			var service = await LoggedIn();
+			var context = service.ContextMain;
+			var content = await new ContentSaveLogic(context).Execute("c-102", context.LoginInfo);
+			Assert.Single(context.Settings.GetPathOfArchiveCacheSaved(context.LoginInfo.UserId, context.Server.Id).GetDirectories());
+			var fs = await context.ContentFileSystemManager.CreateFileSystem(content, context.LoginInfo, context.Server);
+			Assert.Equal(File.ReadAllBytes(Path.Combine(env.DataDir, "items", "c-102", "prices.txt")), await http.GetByteArrayAsync(fs.GetRelativeUri("prices.txt")));
+			Assert.Equal(HttpStatusCode.NotFound, (await http.GetAsync(fs.GetRelativeUri("missing.txt"))).StatusCode);
+		}
+
+		[Fact]
 		public async Task ServesHtmlAppsOnTheirOwnLoopbackHostsAndCommonMaterials()
 		{
 			var service = await LoggedIn();
