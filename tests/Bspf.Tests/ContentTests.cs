@@ -93,6 +93,10 @@ namespace Bspf.Tests
 			var saved = context.Settings.GetPathOfArchiveCacheSaved(context.LoginInfo.UserId, context.Server.Id);
 			Assert.Equal(2, saved.GetFileSystemInfos().Length);
 
+			// Listing options page the registered contents.
+			var paged = cache.GetRegisteredList(context.LoginInfo, context.Server, new Com.Pelvitia.Bspf.Lib.Cms.Dto.ContentOptionCondition { Offset = 1, Limit = 1 });
+			Assert.Equal(cache.GetRegisteredList(context.LoginInfo, context.Server)[1].ContentUuid, paged.Single().ContentUuid);
+
 			Directory.Delete(Path.Combine(env.DataDir, "items", "c-102"), true);
 			await context.TaskManager.ExecuteContentStatusUpdate();
 			Assert.Equal(ContentStatus.Deleted.Code, cache.GetContent("c-102", context.LoginInfo, context.Server.Id).ContentStatus);
