@@ -115,6 +115,23 @@ namespace Bspf.Tests
 		}
 
 		[Fact]
+		public async Task DeleteAllRemovesTheUsersContentsAndFiles()
+		{
+			var service = await LoggedIn();
+			var context = service.ContextMain;
+			await new ContentSaveLogic(context).Execute("c-101", context.LoginInfo);
+			await new ContentSaveLogic(context).Execute("c-102", context.LoginInfo);
+			await new TopPageLogic(context).Update(false);
+
+			await new ContentDeleteLogic(context).DeleteAll(context.LoginInfo.UserId, context.Server.Id);
+
+			var cache = context.PersistenceManager.ContentCacheManager;
+			Assert.Null(cache.GetContent("c-101", context.LoginInfo, context.Server.Id));
+			Assert.Null(cache.GetContent("c-102", context.LoginInfo, context.Server.Id));
+			Assert.NotNull(cache.GetTopPage(context.Server, context.LoginInfo));
+		}
+
+		[Fact]
 		public async Task BatchDownloadWorksTheQueueToEmpty()
 		{
 			var service = await LoggedIn();

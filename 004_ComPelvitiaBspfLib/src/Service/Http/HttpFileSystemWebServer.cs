@@ -73,11 +73,13 @@ namespace Com.Pelvitia.Bspf.Lib.Service.Http
 
         public void Start()
         {
-            // A backlog of 100 lets pending connections queue while earlier ones are still being
-            // answered.
             _running = true;
+            // Each listener (127.0.0.1 and the hosts of the HTML applications) accepts on a loop of
+            // its own.
             foreach (var listener in new[] { SocketListener }.Concat(AppHostListeners))
             {
+            // A backlog of 100 lets pending connections queue while earlier ones are still being
+            // answered.
             listener.Start(100);
             _listenTask = Task.Run(async () =>
             {
