@@ -35,7 +35,7 @@ namespace Bspf.Tests
 			service = env.Start();
 			service.WebServer.Start();
 			await service.UpdateConnectability(false);
-			env.Login("alice", "alice-pass");
+			await env.LoginQuietly("alice", "alice-pass");
 			app = await new ContentSaveLogic(Context).Execute("c-101", Context.LoginInfo);
 			var fs = await Context.ContentFileSystemManager.CreateFileSystem(app, Context.LoginInfo, Context.Server);
 			appPage = fs.GetRelativeUri("index.html");

@@ -24,7 +24,7 @@ namespace Bspf.Tests
 			var service = env.Start();
 			service.WebServer.Start();
 			await service.UpdateConnectability(false);
-			env.Login("alice", "alice-pass");
+			await env.LoginQuietly("alice", "alice-pass");
 			return service;
 		}
 

@@ -179,6 +179,17 @@ namespace Bspf.Tests
 			return script;
 		}
 
+		/// <summary>
+		/// Logs a user in with the session of the server's login page as bspfInit does, without the
+		/// content status update that bspfInit then starts in the background.
+		/// </summary>
+		internal async Task LoginQuietly(string login, string password)
+		{
+			var context = Service.ContextMain;
+			await context.TaskManager.ExecuteLoginInfoUpdate(new BspfCookieDto { Key = "_session_id", Value = LoginPage(login, password), Origin = Server.Origin });
+			Assert.True(context.LoginInfo.IsLoggedIn);
+		}
+
 		public string LoginPage(string login, string password)
 		{
 			var request = (HttpWebRequest)WebRequest.Create(Server.Origin + "/login");
