@@ -32,10 +32,7 @@ namespace Bspf.Tests
 		/// <summary>Online, logged in, the HTML app c-101 saved and its page open.</summary>
 		async Task Ready()
 		{
-			service = env.Start();
-			service.WebServer.Start();
-			await service.UpdateConnectability(false);
-			await env.LoginQuietly("alice", "alice-pass");
+			service = await env.StartLoggedIn();
 			app = await new ContentSaveLogic(Context).Execute("c-101", Context.LoginInfo);
 			var fs = await Context.ContentFileSystemManager.CreateFileSystem(app, Context.LoginInfo, Context.Server);
 			appPage = fs.GetRelativeUri("index.html");

@@ -19,19 +19,10 @@ namespace Bspf.Tests
 
 		public void Dispose() { env.Dispose(); }
 
-		async Task<TestService> LoggedIn()
-		{
-			var service = env.Start();
-			service.WebServer.Start();
-			await service.UpdateConnectability(false);
-			await env.LoginQuietly("alice", "alice-pass");
-			return service;
-		}
-
 		[Fact]
 		public async Task SavesContentAsEpkgAndSkipsUnchangedOnes()
 		{
-			var service = await LoggedIn();
+			var service = await env.StartLoggedIn();
 			var context = service.ContextMain;
 
 			var content = await new ContentSaveLogic(context).Execute("c-101", context.LoginInfo);
@@ -67,7 +58,7 @@ namespace Bspf.Tests
 		[Fact]
 		public async Task TopPageBringsMessagesCommonMaterialsAndNewArrivals()
 		{
-			var service = await LoggedIn();
+			var service = await env.StartLoggedIn();
 			var context = service.ContextMain;
 			var cache = context.PersistenceManager.ContentCacheManager;
 			var uid = context.LoginInfo.UserId;
@@ -85,7 +76,7 @@ namespace Bspf.Tests
 		[Fact]
 		public async Task WithdrawnAndExpiredContentsAreRemoved()
 		{
-			var service = await LoggedIn();
+			var service = await env.StartLoggedIn();
 			var context = service.ContextMain;
 			var cache = context.PersistenceManager.ContentCacheManager;
 			await new ContentSaveLogic(context).Execute("c-101", context.LoginInfo);
@@ -117,7 +108,7 @@ namespace Bspf.Tests
 		[Fact]
 		public async Task DeleteAllRemovesTheUsersContentsAndFiles()
 		{
-			var service = await LoggedIn();
+			var service = await env.StartLoggedIn();
 			var context = service.ContextMain;
 			await new ContentSaveLogic(context).Execute("c-101", context.LoginInfo);
 			await new ContentSaveLogic(context).Execute("c-102", context.LoginInfo);
@@ -134,7 +125,7 @@ namespace Bspf.Tests
 		[Fact]
 		public async Task BatchDownloadWorksTheQueueToEmpty()
 		{
-			var service = await LoggedIn();
+			var service = await env.StartLoggedIn();
 			var context = service.ContextMain;
 			var logic = new BatchDownloadLogic(context);
 
@@ -154,7 +145,7 @@ namespace Bspf.Tests
 		[Fact]
 		public async Task LogsAreSentAndKeptOnServerError()
 		{
-			var service = await LoggedIn();
+			var service = await env.StartLoggedIn();
 			var context = service.ContextMain;
 			LogEntityUtil.InsertOperationLogFromContent(new Content { ContentUuid = "c-101", ContentName = "Product app" }, context, UserOperationType.ContentShow);
 			var operationLogs = context.PersistenceManager.OperationLogManager;
@@ -184,7 +175,7 @@ namespace Bspf.Tests
 		[Fact]
 		public async Task ContentsAreSearchedByCodeFolderAndCategory()
 		{
-			var service = await LoggedIn();
+			var service = await env.StartLoggedIn();
 			var context = service.ContextMain;
 			var cms = context.CreateCmsInterface();
 

@@ -180,6 +180,18 @@ namespace Bspf.Tests
 		}
 
 		/// <summary>
+		/// Starts the service and its local web server, checks the connection and logs alice in.
+		/// </summary>
+		internal async Task<TestService> StartLoggedIn()
+		{
+			Start();
+			Service.WebServer.Start();
+			await Service.UpdateConnectability(false);
+			await LoginQuietly("alice", "alice-pass");
+			return Service;
+		}
+
+		/// <summary>
 		/// Logs a user in with the session of the server's login page as bspfInit does, without the
 		/// content status update that bspfInit then starts in the background.
 		/// </summary>

@@ -16,15 +16,6 @@ namespace Bspf.Tests
 
 		public void Dispose() { http.Dispose(); env.Dispose(); }
 
-		async Task<TestService> LoggedIn()
-		{
-			var service = env.Start();
-			service.WebServer.Start();
-			await service.UpdateConnectability(false);
-			await env.LoginQuietly("alice", "alice-pass");
-			return service;
-		}
-
 		string Local(TestService service, string path) { return "http://127.0.0.1:" + service.WebServer.Port + path; }
 
 		static string Asset(string path) { return File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "assets", path)); }
@@ -55,7 +46,7 @@ namespace Bspf.Tests
 		[Fact]
 		public async Task ServesSavedContentsWhole()
 		{
-			var service = await LoggedIn();
+			var service = await env.StartLoggedIn();
 			var context = service.ContextMain;
 			foreach (var uuid in new[] { "c-101", "c-102" })
 			{
@@ -76,7 +67,7 @@ namespace Bspf.Tests
 			// A portal without an archive key sends plain zip packages, which are saved extracted.
 			var portal = Path.Combine(env.DataDir, "portal.json");
 			File.WriteAllText(portal, File.ReadAllText(portal).Replace("\"stub-archive-key\"", "\"\""));
-			var service = await LoggedIn();
+			var service = await env.StartLoggedIn();
 			var context = service.ContextMain;
 			var content = await new ContentSaveLogic(context).Execute("c-102", context.LoginInfo);
 			Assert.Single(context.Settings.GetPathOfArchiveCacheSaved(context.LoginInfo.UserId, context.Server.Id).GetDirectories());
@@ -88,7 +79,7 @@ namespace Bspf.Tests
 		[Fact]
 		public async Task ServesHtmlAppsOnTheirOwnLoopbackHostsAndCommonMaterials()
 		{
-			var service = await LoggedIn();
+			var service = await env.StartLoggedIn();
 			var context = service.ContextMain;
 			await new CommonResourceLogic(new TopPageLogic(context)).Update();
 			var content = await new ContentSaveLogic(context).Execute("c-101", context.LoginInfo);
