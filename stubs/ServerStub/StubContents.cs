@@ -77,6 +77,9 @@ namespace Stubs.Server
 					return true;
 				}
 				var messages = JObject.Parse(File.ReadAllText(file));
+				// Only the messages within their publishing period are answered.
+				foreach (var m in messages["messages"].Where(m => DateTime.Parse((string)m["publish_start_time"]) > DateTime.Now
+					|| DateTime.Parse((string)m["publish_end_time"]) < DateTime.Now).ToList()) m.Remove();
 				messages["etag"] = etag;
 				ReplyJson(c, 200, messages);
 			}
@@ -290,7 +293,7 @@ namespace Stubs.Server
 		/// <summary>contents.json: contents by id or code, by the id or code of their folder, and by category.</summary>
 		private JObject SearchContents(System.Collections.Specialized.NameValueCollection query)
 		{
-			var codes = (query["contents_id_code"] ?? "").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
+			var codes = (query["contents_id_code"] ?? "").Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
 			var folder = query["folder_id_code"];
 			var category = query["category_id_code"];
 			var found = new JArray();

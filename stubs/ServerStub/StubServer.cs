@@ -88,13 +88,16 @@ namespace Stubs.Server
 		{
 			if (method == "GET")
 			{
-				ReplyHtml(c, 200, "<html><body><form method=\"post\" action=\"/login\">"
+				// requestLogin is the page's entry for the client's auto-login.
+				ReplyHtml(c, 200, "<html><head><script>function requestLogin(login, password) { var f = document.forms[0]; "
+					+ "f.login.value = login; f.password.value = password; f.submit(); }</script></head><body><form method=\"post\" action=\"/login\">"
 					+ "<input name=\"login\"><input name=\"password\" type=\"password\"><button>Login</button></form></body></html>");
 				return;
 			}
 			var form = ReadForm(c);
 			var user = FindUser(form["login"]);
-			if (user == null || (string)user["password"] != form["password"])
+			if (user == null || (string)user["password"] != form["password"]
+				|| DateTime.Parse((string)user["valid_period_start"]) > DateTime.Now || DateTime.Parse((string)user["valid_period_end"]) < DateTime.Now)
 			{
 				ReplyHtml(c, 401, "<html><body>Login failed.</body></html>");
 				return;
@@ -102,10 +105,13 @@ namespace Stubs.Server
 			var sessionId = NewId();
 			lock (browserSessions) browserSessions[sessionId] = (string)user["login"];
 			c.Response.AppendHeader("Set-Cookie", "_session_id=" + sessionId + "; path=/");
-			// The page hands the session to the client, which then opens its API session.
+			// The page hands the session to the client, which then opens its API session, downloads the top
+			// page and finishes the login.
 			ReplyHtml(c, 200, "<html><head><script src=\"/local/js/lib/v3.0/cordova.js\"></script><script>"
-				+ "document.addEventListener('deviceready', function () { cordova.exec(null, null, 'Bspf', 'bspfInit', "
-				+ "[JSON.stringify({ argument: { afterLoggedIn: true, sessionId: '" + sessionId + "', isLocal: false } })]); });"
+				+ "function bspf(action, argument, done) { cordova.exec(done, null, 'Bspf', action, [JSON.stringify({ method: action, argument: argument })]); }"
+				+ "document.addEventListener('deviceready', function () { bspf('bspfInit', { afterLoggedIn: true, sessionId: '" + sessionId + "', isLocal: false }, "
+				+ "function (res) { if (res && res.result && res.result.user) bspf('downloadContent', { contentId: 'root', type: '001' }, "
+				+ "function () { bspf('finishLogin', {}); }); }); });"
 				+ "</script></head><body>Logged in.</body></html>");
 		}
 
@@ -113,7 +119,7 @@ namespace Stubs.Server
 		{
 			var portal = Portal;
 			c.Response.AppendHeader("X-Neo-V8-Mobile-Portal", Origin);
-			ReplyJson(c, 200, new JObject { ["id"] = portal["id"], ["host"] = Origin, ["name"] = portal["name"], ["sso_target_url"] = Origin + "/sso" });
+			ReplyJson(c, 200, new JObject { ["id"] = portal["id"], ["host"] = Origin, ["name"] = portal["name"], ["sso_target_url"] = Origin + "/login" });
 		}
 
 		private void ServeCreateSession(StubContext c)
@@ -151,7 +157,7 @@ namespace Stubs.Server
 					["name_kana"] = user["name_kana"], ["email"] = user["email"],
 					["valid_period_start"] = user["valid_period_start"], ["valid_period_end"] = user["valid_period_end"],
 					["user_attributes"] = new JArray(), ["role"] = user["role"], ["group"] = user["group"],
-					["tenant"] = new JObject { ["id"] = tenant["id"], ["name"] = tenant["name"], ["code"] = tenant["code"] },
+					["tenant"] = tenant.DeepClone(),
 					["tags"] = user["tags"],
 				},
 			});

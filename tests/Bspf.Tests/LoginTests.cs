@@ -25,7 +25,7 @@ namespace Bspf.Tests
 			var service = env.Start();
 			Assert.True(await service.UpdateConnectability(false));
 			var server = service.ContextMain.PersistenceManager.ServerCacheManager.GetServerByUrl(env.Server.Origin);
-			Assert.Equal(env.Server.Origin + "/sso", server.SsoTarget);
+			Assert.Equal(env.Server.Origin + "/login", server.SsoTarget);
 			Assert.False(service.IsOffline);
 
 			env.Server.Dispose();
@@ -43,6 +43,8 @@ namespace Bspf.Tests
 
 			var login = service.ContextMain.LoginInfo;
 			Assert.True(login.IsLoggedIn);
+			Assert.True(login.IsAllLoginProcessFinished);
+			Assert.True(service.HasMessage(BspfMessageArgs.MSG_LOGIN_FINISHED));
 			Assert.Equal("alice", login.User.LoginName);
 			Assert.Equal("Tenant A", login.User.Tenant.Name);
 			Assert.False(string.IsNullOrEmpty(login.AccessToken));
@@ -55,7 +57,7 @@ namespace Bspf.Tests
 		}
 
 		[Fact]
-		public async Task TooManySessionsAreReported()
+		public async Task TooManySessionsAreReportedUntilALaterLogin()
 		{
 			var portal = Path.Combine(env.DataDir, "portal.json");
 			File.WriteAllText(portal, File.ReadAllText(portal).Replace("\"max_sessions\": 3", "\"max_sessions\": 1"));
@@ -64,6 +66,12 @@ namespace Bspf.Tests
 			env.Login("alice", "alice-pass");
 			env.Login("bob", "bob-pass");
 			Assert.True(service.HasMessage(BspfMessageArgs.MSG_LOGIN_USER_TOO_MANY_REQUESTS));
+
+			// A later correct login succeeds and is not refused again.
+			File.WriteAllText(portal, File.ReadAllText(portal).Replace("\"max_sessions\": 1", "\"max_sessions\": 3"));
+			env.Login("bob", "bob-pass");
+			Assert.Equal("bob", service.ContextMain.LoginInfo.User.LoginName);
+			Assert.Single(service.Messages.Where(m => m.MessageId == BspfMessageArgs.MSG_LOGIN_USER_TOO_MANY_REQUESTS));
 		}
 
 		[Fact]

@@ -162,17 +162,26 @@ namespace Bspf.Tests
 			settings.PortOfHttpFilesystem = FreePort();
 		}
 
+		/// <summary>Starts the service and, as the main window does, its local web server.</summary>
 		internal TestService Start()
 		{
-			return Service = new TestService();
+			Service = new TestService();
+			Service.WebServer.Start();
+			return Service;
 		}
 
-		/// <summary>Logs a user in as the server's login page and the page's bspfInit call do.</summary>
+		/// <summary>Logs a user in as the server's login page and the page's calls do.</summary>
 		internal string Login(string login, string password)
 		{
 			var sessionId = LoginPage(login, password);
 			Service.Browser.Navigate(Server.Origin + "/public");
 			var script = Service.Browser.Call("Bspf", "bspfInit", "{\"argument\":{\"afterLoggedIn\":true,\"sessionId\":\"" + sessionId + "\",\"isLocal\":false}}");
+			// As the login page does, a logged-in user's top page is downloaded and the login finished.
+			if (script.Contains("\"user\":{"))
+			{
+				Service.Browser.Call("Bspf", "downloadContent", "{\"argument\":{\"contentId\":\"root\",\"type\":\"001\"}}");
+				Service.Browser.Call("Bspf", "finishLogin", "{\"argument\":{}}");
+			}
 			// The login starts a content status update in the background; it is let finish first.
 			Thread.Sleep(500);
 			while (Service.ContentStatusUpdateDaemon.CurrentTask != null) Thread.Sleep(50);
@@ -180,12 +189,11 @@ namespace Bspf.Tests
 		}
 
 		/// <summary>
-		/// Starts the service and its local web server, checks the connection and logs alice in.
+		/// Starts the service, checks the connection and logs alice in.
 		/// </summary>
 		internal async Task<TestService> StartLoggedIn()
 		{
 			Start();
-			Service.WebServer.Start();
 			await Service.UpdateConnectability(false);
 			await LoginQuietly("alice", "alice-pass");
 			return Service;

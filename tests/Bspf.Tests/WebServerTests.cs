@@ -27,7 +27,6 @@ namespace Bspf.Tests
 			// As AppBspfService registers the app's pages (beside the entry assembly).
 			service.WebServer.ScrambleManager.Register(new Com.Pelvitia.Bspf.Lib.Service.Http.ScrambledPathInfo(
 				new DirectoryInfo(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "assets", "www")), "local"));
-			service.WebServer.Start();
 
 			foreach (var page in new[] { "login.html", "downloadedContentList.html", "batchDownloadList.html", "downloadingStateList.html", "contentAssignList.html" })
 			{

@@ -136,6 +136,7 @@ namespace Com.Pelvitia.Bspf.Lib.Cms.Impl
                     TokenLoginInfoUpdate.Cancel(true);
                 }
                 TokenLoginInfoUpdate = new CancellationTokenSource();
+                this.Exception = null;
 
                 // If the token is cancelled before the task starts, Task.Run skips the body, so
                 // the finally never runs and the fields keep this task and token until the next
@@ -155,8 +156,6 @@ namespace Com.Pelvitia.Bspf.Lib.Cms.Impl
                             catch (Exception ex)
                             {
                                 Logger.Error("Error has occurred in ExecuteLoginInfoUpdate. " + ex.Message + Environment.NewLine + ex.StackTrace);
-                                // The stored error is kept across later runs and is never cleared
-                                // here; a successful run still reports the old one.
                                 this.Exception = ex;
                             }
                             finally
