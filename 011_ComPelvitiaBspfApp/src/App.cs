@@ -21,6 +21,9 @@ using SQLite;
 using Com.Velvitia.Tools.Bspf.App.Service;
 using Com.Pelvitia.Bspf.Properties;
 
+// log4net reads the log4net section of mpApplication.exe.config at the first logger.
+[assembly: log4net.Config.XmlConfigurator]
+
 namespace Com.Pelvitia.Bspf.App {
     /// <summary>
     /// App.xaml の相互作用ロジック

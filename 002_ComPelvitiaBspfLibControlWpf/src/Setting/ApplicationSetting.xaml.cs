@@ -92,6 +92,13 @@ namespace Com.Pelvitia.Bspf.Lib.ControlWpf.Setting
             // This raises deviceCode_TextChanged, but the text equals the saved code, so the
             // change flag stays false and the Settings button stays disabled.
             this.txtDeviceCode.Text = s.DeviceCode;
+            // The interval combos list minutes, the size combo megabytes.
+            foreach (var cb in new[] { cbNetworkCheckTime, cbUpdateCheckTime, cbSendOperationLogTime, cbSendHtmlAppLogTime, cbInfoDeleteTime, cbContentsSize })
+            {
+                cb.ItemsSource = cb == cbContentsSize ? sizeSelectItems : minuteSelectItems;
+                cb.SelectedValuePath = "Value";
+                cb.DisplayMemberPath = "Name";
+            }
             // Stored seconds become whole minutes by integer division, so 90 s shows as 1 and 59 s
             // as 0. The selection only takes effect if the combo holds an item whose value equals
             // this boxed int.
@@ -819,6 +826,14 @@ namespace Com.Pelvitia.Bspf.Lib.ControlWpf.Setting
         /// 初期化時のLogLevel
         /// </summary>
         private string initLogLevel;
+
+        /// <summary>Choices of the interval combos, in minutes.</summary>
+        private List<ApplicationSettingItems> minuteSelectItems = new[] { 1, 5, 10, 30, 60, 180, 1440 }
+            .Select(m => new ApplicationSettingItems() { Value = m, Name = m.ToString() }).ToList();
+
+        /// <summary>Choices of the contents size combo, in megabytes.</summary>
+        private List<ApplicationSettingItems> sizeSelectItems = new[] { 10, 50, 100, 500, 1000 }
+            .Select(m => new ApplicationSettingItems() { Value = m, Name = m.ToString() }).ToList();
 
         /// <summary>
         /// コンボボックスに表示する特定の文字列を定義
