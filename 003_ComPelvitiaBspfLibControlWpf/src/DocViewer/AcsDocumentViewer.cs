@@ -1,3 +1,6 @@
+using System;
+using System.Windows.Threading;
+
 namespace Com.Pelvitia.Bspf.Lib.ControlWpf.DocViewer
 {
     /// <summary>
@@ -6,15 +9,24 @@ namespace Com.Pelvitia.Bspf.Lib.ControlWpf.DocViewer
     public class AcsDocumentViewer : BaseViewer
     {
         private global::DocumentViewer.DocViewer viewer;
+        /// <summary>開いている間、エンジンが溜めたページ画像の要求を処理させる。</summary>
+        private DispatcherTimer timer;
 
         public override void Initialize(int heapSize, int width, int height)
         {
             viewer = new global::DocumentViewer.DocViewer(heapSize, heapSize, width, height);
             viewer.SetUpdateScreenFromStreamToApp(UpdateScreenFromByte);
             viewer.SetNotifyFilePasswordProtectedDelegate(NotifyPasswordProtected);
+            timer = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(50) };
+            timer.Tick += (s, e) => { viewer.CheckTimer(); viewer.OnTimer(); };
+            timer.Start();
         }
 
-        public override void CleanUp() { viewer?.Cleanup(); }
+        public override void CleanUp()
+        {
+            timer?.Stop();
+            viewer?.Cleanup();
+        }
         public override bool SetDocumentFile(byte[] data, string fileName) { return viewer.SetDocumentFile(data, fileName); }
         public override bool SetDocumentPassword(string password) { return viewer.SetPassword(password); }
         public override bool InitFontPath(string path) { return viewer.InitFontPath(path); }

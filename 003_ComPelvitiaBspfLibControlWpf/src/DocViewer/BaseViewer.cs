@@ -44,6 +44,11 @@ namespace Com.Pelvitia.Bspf.Lib.ControlWpf.DocViewer
             }
             Initialize(config.HeapMemSize, Math.Max(1, (int)ActualWidth), Math.Max(1, (int)ActualHeight));
             SetDocumentFile(data, Path.GetFileName(new Uri(DocumentUrl).AbsolutePath));
+            await OpenAndNotifyAsync();
+        }
+
+        private async Task OpenAndNotifyAsync()
+        {
             if (await OpenDocumentAsync())
             {
                 DocumentLoaded?.Invoke(this, EventArgs.Empty);
@@ -119,9 +124,23 @@ namespace Com.Pelvitia.Bspf.Lib.ControlWpf.DocViewer
             });
         }
 
+        /// <summary>
+        /// 文書がパスワードで保護されている。パスワードを入力させて開き直す（キャンセルなら開かない）。
+        /// </summary>
         public void NotifyPasswordProtected()
         {
             PasswordProtectedEvent?.Invoke(this, EventArgs.Empty);
+            Dispatcher.BeginInvoke(new Action(() =>
+            {
+                var dialog = new PasswordDialog { Owner = Window.GetWindow(this) };
+                dialog.SetPasswordCallback(async password =>
+                {
+                    if (password == null) return;
+                    SetDocumentPassword(password);
+                    await OpenAndNotifyAsync();
+                });
+                dialog.ShowDialog();
+            }));
         }
 
         public void SetViewerConfig(ViewerConfig config) { this.config = config; }
@@ -144,7 +163,8 @@ namespace Com.Pelvitia.Bspf.Lib.ControlWpf.DocViewer
         public void ClickCloseBtn()
         {
             CleanUp();
-            DocumentClosed?.Invoke(this, EventArgs.Empty);
+            // Raised after the window's closing handler has returned, where Close() is allowed again.
+            Dispatcher.BeginInvoke(new Action(() => DocumentClosed?.Invoke(this, EventArgs.Empty)));
         }
 
         public void ClickNextPageBtn() { RunAndNotify(NextPageAsync); }
