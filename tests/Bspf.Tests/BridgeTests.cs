@@ -158,10 +158,18 @@ namespace Bspf.Tests
 		}
 
 		[Fact]
-		public async Task LoadContentsInfo()
+		public async Task LoadContentsInfoKeepsTheContentsOfTheSetTags()
 		{
 			await Ready();
-			Assert.Equal("Product app", (string)Bspf("loadContentsInfo", new { contentIds = new[] { "101" } })["result"]["contents"][0]["contentName"]);
+			await new ContentSaveLogic(Context).Execute("c-102", Context.LoginInfo);
+			Assert.Equal(2, Bspf("loadContentsInfo", new { contentIds = new[] { "101", "102" } })["result"]["contents"].Count());
+
+			// c-101 carries alice's individual tag, c-102 the common one.
+			Context.Settings.TagSetting = "alice-tag";
+			var contents = Bspf("loadContentsInfo", new { contentIds = new[] { "101", "102" } })["result"]["contents"];
+			Assert.Equal("Product app", (string)contents.Single()["contentName"]);
+			var condition = new Com.Pelvitia.Bspf.Lib.Cms.Dto.ContentOptionCondition { TagsIncluded = Context.TagManager.GetTagListUsual(Context.LoginInfo) };
+			Assert.Equal("c-101", Context.PersistenceManager.ContentCacheManager.GetRegisteredList(Context.LoginInfo, Context.Server, condition).Single().ContentUuid);
 		}
 
 		[Fact]
@@ -176,12 +184,14 @@ namespace Bspf.Tests
 		}
 
 		[Fact]
-		public async Task MenuItemOpensTheTopPage()
+		public async Task MenuItemOpensTheTopPageAndTheListPages()
 		{
 			await Ready();
 			await new TopPageLogic(Context).Update(false);
 			Assert.Equal(200, Code(Bspf("menuItem", new { menuType = "TopPage" })));
 			Assert.Contains("Top page", await new System.Net.Http.HttpClient().GetStringAsync(service.Browser.Url));
+			Assert.Equal(200, Code(Bspf("menuItem", new { menuType = "DownloadedContentList" })));
+			Assert.Equal("http://127.0.0.1:" + service.WebServer.Port + "/local/downloadedContentList.html", service.Browser.Url.ToString());
 		}
 
 		[Fact]

@@ -73,6 +73,13 @@ namespace Bspf.Tests
 			var fs = await context.ContentFileSystemManager.CreateFileSystem(content, context.LoginInfo, context.Server);
 			Assert.Equal(File.ReadAllBytes(Path.Combine(env.DataDir, "items", "c-102", "prices.txt")), await http.GetByteArrayAsync(fs.GetRelativeUri("prices.txt")));
 			Assert.Equal(HttpStatusCode.NotFound, (await http.GetAsync(fs.GetRelativeUri("missing.txt"))).StatusCode);
+
+			// Such a package, a plain zip, is served entry by entry while it is saved.
+			var zip = Path.Combine(env.Dir, "package.zip");
+			using (var archive = System.IO.Compression.ZipFile.Open(zip, System.IO.Compression.ZipArchiveMode.Create)) archive.CreateEntry("prices.txt");
+			var zipFs = service.WebServer.CreateFileSystem(new FileInfo(zip));
+			Assert.Equal(HttpStatusCode.OK, (await http.GetAsync(zipFs.GetRelativeUri("prices.txt"))).StatusCode);
+			Assert.Equal(HttpStatusCode.NotFound, (await http.GetAsync(zipFs.GetRelativeUri("missing.txt"))).StatusCode);
 		}
 
 		[Fact]

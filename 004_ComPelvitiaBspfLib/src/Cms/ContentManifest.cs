@@ -270,6 +270,13 @@ namespace Com.Pelvitia.Bspf.Lib.Cms {
                 ApplyAttributesTo(ret, attr);
             }
 
+            // タグ：セッションのタグと同じ形（"individual"、"common"の配列）
+            JObject tags = JsonUtil.OptObject(json, "tags", null);
+            if (tags != null) {
+                ret.TagsIndividual = ReadTags(tags, "individual", false);
+                ret.TagsCommon = ReadTags(tags, "common", true);
+            }
+
             // 子リソース
             var resources = JsonUtil.OptArray(json, "resources", null);
             if (resources == null) {
@@ -286,6 +293,20 @@ namespace Com.Pelvitia.Bspf.Lib.Cms {
                 ret.Resources = lst;
             }
 
+            return ret;
+        }
+
+        private static IList<ContentManifestTag> ReadTags(JObject tags, string name, bool isCommon) {
+            var ret = new List<ContentManifestTag>();
+            var arr = JsonUtil.OptArray(tags, name, null);
+            if (arr != null) {
+                foreach (JToken v in arr) {
+                    var s = JsonUtil.OptString(v);
+                    if (!string.IsNullOrEmpty(s)) {
+                        ret.Add(new ContentManifestTag { Value = s, IsCommon = isCommon });
+                    }
+                }
+            }
             return ret;
         }
 

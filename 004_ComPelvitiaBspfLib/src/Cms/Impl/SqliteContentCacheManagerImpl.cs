@@ -293,6 +293,7 @@ namespace Com.Pelvitia.Bspf.Lib.Cms.Impl
 			if (optionConditions == null || optionConditions.Length <= 0) {
 				return q.ToList ();
 			}
+			IEnumerable<Content> listOfOption = null;
 			IContentTagRelationDao tagRelDao = Context.PersistenceManager.SqlHelper.GetContentTagRelationDao ();
 			foreach (ContentOptionCondition oc in optionConditions) {
 				q = oc.ApplyQuery (q);
@@ -300,10 +301,10 @@ namespace Com.Pelvitia.Bspf.Lib.Cms.Impl
 				if (pred != null) {
 					// The predicate cannot be turned into SQL, so each one narrows the list in
 					// memory after the rows are read. Rows keep the UpdatedAt descending order.
-					q = q.Where (c => pred (c));
+					listOfOption = (listOfOption ?? q).Where (pred);
 				}
 			}
-			return q.ToList ();
+			return (listOfOption ?? q).ToList ();
 		}
 
 		/// <summary>

@@ -130,9 +130,8 @@ namespace Com.Pelvitia.Bspf.Lib.Service.Http
                 {
                     //file not found 
                     Logger.Warn("The target is not found. " + notFoundEx.Message);
-                    // A KeyNotFoundException from here means a missing archive entry, not an
-                    // unknown key, and is answered with server error rather than not-found.
-                    this.ResponseInternalServerError(req, res, context);
+                    // A KeyNotFoundException from here means a missing archive entry.
+                    this.ResponseNotFound(req, res, context);
                 }
                 catch (AggregateException ae)
                 {

@@ -114,7 +114,7 @@ namespace Com.Pelvitia.Bspf.Lib.Cordova.Plugin.Main
                         // menu pages open the same way.
                         await this.Context.WebViewManager.MoveTo(new WebPageDto(this.Context)
                         {
-                            Url = "html/pageDownloadedContentList.html"
+                            Url = "http://127.0.0.1:" + this.Context.Service.WebServer.Port + "/local/downloadedContentList.html"
                         }, true);
                         break;
 
@@ -139,14 +139,14 @@ namespace Com.Pelvitia.Bspf.Lib.Cordova.Plugin.Main
                     case MENUTYPE_CONTENT_ASSIGN_LIST:
                         await this.Context.WebViewManager.MoveTo(new WebPageDto(this.Context)
                         {
-                            Url = "html/pageContentAssignList.html"
+                            Url = "http://127.0.0.1:" + this.Context.Service.WebServer.Port + "/local/contentAssignList.html"
                         }, true);
                         break;
 
                     case MENUTYPE_DOWNLOADING_LIST:
                         await this.Context.WebViewManager.MoveTo(new WebPageDto(this.Context)
                         {
-                            Url = "html/pageDownloadingStateList.html"
+                            Url = "http://127.0.0.1:" + this.Context.Service.WebServer.Port + "/local/downloadingStateList.html"
                         }, true);
                         break;
                 }

@@ -1,7 +1,7 @@
 /*
  * The page side of the Cordova-style bridge of the client.
  * exec(success, fail, service, action, args) posts "<Service>/<action>/<callbackId>/<JSON args>" to the native
- * window.external.Notify; the native side answers with cordova.callbackFromNative(callbackId, status, message),
+ * window.external.Notify, the callback id added as the last argument (the plugins answer to it); the native side answers with cordova.callbackFromNative(callbackId, status, message),
  * status 1 meaning OK. Modules are defined with cordova.define and read with cordova.require; the files of
  * the cordova/ folder are appended to this one by the client's server.
  */
@@ -23,7 +23,7 @@
 		exec: function (success, fail, service, action, args) {
 			var callbackId = service + (nextId++);
 			callbacks[callbackId] = { success: success, fail: fail };
-			window.external.Notify(service + "/" + action + "/" + callbackId + "/" + JSON.stringify(args || []));
+			window.external.Notify(service + "/" + action + "/" + callbackId + "/" + JSON.stringify((args || []).concat([callbackId])));
 		},
 		callbackFromNative: function (callbackId, status, message) {
 			var callback = callbacks[callbackId];
