@@ -828,12 +828,16 @@ namespace Com.Pelvitia.Bspf.Lib.ControlWpf.Setting
         private string initLogLevel;
 
         /// <summary>Choices of the interval combos, in minutes.</summary>
-        private List<ApplicationSettingItems> minuteSelectItems = new[] { 1, 5, 10, 30, 60, 180, 1440 }
-            .Select(m => new ApplicationSettingItems() { Value = m, Name = m.ToString() }).ToList();
+        private List<ApplicationSettingItems> minuteSelectItems = NumberItems(1, 5, 10, 30, 60, 180, 1440);
 
         /// <summary>Choices of the contents size combo, in megabytes.</summary>
-        private List<ApplicationSettingItems> sizeSelectItems = new[] { 10, 50, 100, 500, 1000 }
-            .Select(m => new ApplicationSettingItems() { Value = m, Name = m.ToString() }).ToList();
+        private List<ApplicationSettingItems> sizeSelectItems = NumberItems(10, 50, 100, 500, 1000);
+
+        /// <summary>Combo items that show their own number.</summary>
+        private static List<ApplicationSettingItems> NumberItems(params int[] values)
+        {
+            return values.Select(v => new ApplicationSettingItems() { Value = v, Name = v.ToString() }).ToList();
+        }
 
         /// <summary>
         /// コンボボックスに表示する特定の文字列を定義

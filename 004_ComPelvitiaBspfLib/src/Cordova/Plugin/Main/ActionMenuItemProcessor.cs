@@ -114,7 +114,7 @@ namespace Com.Pelvitia.Bspf.Lib.Cordova.Plugin.Main
                         // menu pages open the same way.
                         await this.Context.WebViewManager.MoveTo(new WebPageDto(this.Context)
                         {
-                            Url = "http://127.0.0.1:" + this.Context.Service.WebServer.Port + "/local/downloadedContentList.html"
+                            Url = this.UrlOfLocalPage("downloadedContentList.html")
                         }, true);
                         break;
 
@@ -139,14 +139,14 @@ namespace Com.Pelvitia.Bspf.Lib.Cordova.Plugin.Main
                     case MENUTYPE_CONTENT_ASSIGN_LIST:
                         await this.Context.WebViewManager.MoveTo(new WebPageDto(this.Context)
                         {
-                            Url = "http://127.0.0.1:" + this.Context.Service.WebServer.Port + "/local/contentAssignList.html"
+                            Url = this.UrlOfLocalPage("contentAssignList.html")
                         }, true);
                         break;
 
                     case MENUTYPE_DOWNLOADING_LIST:
                         await this.Context.WebViewManager.MoveTo(new WebPageDto(this.Context)
                         {
-                            Url = "http://127.0.0.1:" + this.Context.Service.WebServer.Port + "/local/downloadingStateList.html"
+                            Url = this.UrlOfLocalPage("downloadingStateList.html")
                         }, true);
                         break;
                 }
@@ -174,6 +174,12 @@ namespace Com.Pelvitia.Bspf.Lib.Cordova.Plugin.Main
         /// <summary>
         /// Loads the top page with the same true flag used for the menu page moves.
         /// </summary>
+        /// <summary>The app's own page, served by the local web server under /local/.</summary>
+        private string UrlOfLocalPage(string page)
+        {
+            return "http://127.0.0.1:" + this.Context.Service.WebServer.Port + "/local/" + page;
+        }
+
         private async Task ProcessTopPage()
         {
             await this.Context.WebViewManager.LoadTopPage(true);

@@ -1,9 +1,10 @@
 /*
  * The page side of the Cordova-style bridge of the client.
  * exec(success, fail, service, action, args) posts "<Service>/<action>/<callbackId>/<JSON args>" to the native
- * window.external.Notify, the callback id added as the last argument (the plugins answer to it); the native side answers with cordova.callbackFromNative(callbackId, status, message),
- * status 1 meaning OK. Modules are defined with cordova.define and read with cordova.require; the files of
- * the cordova/ folder are appended to this one by the client's server.
+ * window.external.Notify, the callback id added as the last argument (the plugins answer to it); the native
+ * side answers with cordova.callbackFromNative(callbackId, status, message), status 1 meaning OK. Modules are
+ * defined with cordova.define and read with cordova.require; the files of the cordova/ folder are appended to
+ * this one by the client's server.
  */
 (function (window) {
 	var modules = {}, factories = {}, callbacks = {}, nextId = 0;
