@@ -1,6 +1,6 @@
 // Stand-in for the CMS server ("Neo CMS" API v2) that the client talks to; the real server is not in the
 // repository. It answers the client's requests with real work from a data folder (data/): users and
-// their sessions, the portal and its tenants. Run: mono ServerStub.exe <port> <data folder>.
+// their sessions, the portal and its tenants. Run: mono ServerStub.exe <port> <data folder> [<client port>].
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -26,16 +26,20 @@ namespace Stubs.Server
 
 		public string Origin { get { return "http://[::1]:" + Port; } }
 
-		public StubServer(int port, string dataDir)
+		/// <summary>The port of the client's local web server (its PortOfHttpFilesystem), which serves cordova.js.</summary>
+		public int ClientPort { get; private set; }
+
+		public StubServer(int port, string dataDir, int clientPort = 30080)
 		{
 			Port = port;
 			this.dataDir = dataDir;
+			ClientPort = clientPort;
 		}
 
 		public static void Main(string[] args)
 		{
 			var dir = args.Length > 1 ? args[1] : Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data");
-			using (var server = new StubServer(args.Length > 0 ? int.Parse(args[0]) : 8080, dir))
+			using (var server = new StubServer(args.Length > 0 ? int.Parse(args[0]) : 8080, dir, args.Length > 2 ? int.Parse(args[2]) : 30080))
 			{
 				server.Start();
 				Console.WriteLine("Stub server on " + server.Origin + " with data " + dir + "; Enter stops it.");
@@ -70,6 +74,7 @@ namespace Stubs.Server
 				if (path == "/login") ServeLogin(c, method);
 				else if (path == "/api/v2" && method == "GET") ServeIdentity(c);
 				else if (path == "/api/v2/session" && method == "POST") ServeCreateSession(c);
+				else if (path == "/public/search" || path == "/public/account/edit") ServePublic(c, path);
 				else if (path.StartsWith("/api/v2/"))
 				{
 					var login = Authorize(c);
@@ -107,12 +112,41 @@ namespace Stubs.Server
 			c.Response.AppendHeader("Set-Cookie", "_session_id=" + sessionId + "; path=/");
 			// The page hands the session to the client, which then opens its API session, downloads the top
 			// page and finishes the login.
-			ReplyHtml(c, 200, "<html><head><script src=\"/local/js/lib/v3.0/cordova.js\"></script><script>"
+			ReplyHtml(c, 200, "<html><head><script src=\"http://127.0.0.1:" + ClientPort + "/local/js/lib/v3.0/cordova.js\"></script><script>"
 				+ "function bspf(action, argument, done) { cordova.exec(done, null, 'Bspf', action, [JSON.stringify({ method: action, argument: argument })]); }"
 				+ "document.addEventListener('deviceready', function () { bspf('bspfInit', { afterLoggedIn: true, sessionId: '" + sessionId + "', isLocal: false }, "
 				+ "function (res) { if (res && res.result && res.result.user) bspf('downloadContent', { contentId: 'root', type: '001' }, "
 				+ "function () { bspf('finishLogin', {}); }); }); });"
 				+ "</script></head><body>Logged in.</body></html>");
+		}
+
+		/// <summary>The portal pages of the action bar's menus for the browser session's user: the contents search and the user's account.</summary>
+		private void ServePublic(StubContext c, string path)
+		{
+			var cookie = (c.Request.Headers["Cookie"] ?? "").Split(';').Select(p => p.Trim()).FirstOrDefault(p => p.StartsWith("_session_id="));
+			string login = null;
+			if (cookie != null) lock (browserSessions) browserSessions.TryGetValue(cookie.Substring("_session_id=".Length), out login);
+			var user = login == null ? null : FindUser(login);
+			if (user == null)
+			{
+				ReplyHtml(c, 401, "<html><body>Please log in.</body></html>");
+				return;
+			}
+			var body = new StringBuilder("<html><body>");
+			if (path == "/public/search")
+			{
+				body.Append("<ul>");
+				foreach (var m in SearchContents(HttpUtility.ParseQueryString(c.Request.Url.Query))["result"]["contents"])
+				{
+					body.Append("<li>").Append(HttpUtility.HtmlEncode((string)m["name"])).Append("</li>");
+				}
+				body.Append("</ul>");
+			}
+			else
+			{
+				body.Append("<p>").Append(HttpUtility.HtmlEncode((string)user["name"])).Append("</p><p>").Append(HttpUtility.HtmlEncode((string)user["email"])).Append("</p>");
+			}
+			ReplyHtml(c, 200, body.Append("</body></html>").ToString());
 		}
 
 		private void ServeIdentity(StubContext c)
