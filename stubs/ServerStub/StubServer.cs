@@ -124,9 +124,7 @@ namespace Stubs.Server
 		private void ServePublic(StubContext c, string path)
 		{
 			var cookie = (c.Request.Headers["Cookie"] ?? "").Split(';').Select(p => p.Trim()).FirstOrDefault(p => p.StartsWith("_session_id="));
-			string login = null;
-			if (cookie != null) lock (browserSessions) browserSessions.TryGetValue(cookie.Substring("_session_id=".Length), out login);
-			var user = login == null ? null : FindUser(login);
+			var user = SessionUser(cookie?.Substring("_session_id=".Length));
 			if (user == null)
 			{
 				ReplyHtml(c, 401, "<html><body>Please log in.</body></html>");
@@ -158,14 +156,13 @@ namespace Stubs.Server
 
 		private void ServeCreateSession(StubContext c)
 		{
-			string login;
-			lock (browserSessions) browserSessions.TryGetValue(ReadForm(c)["session_id"] ?? "", out login);
-			var user = login == null ? null : FindUser(login);
+			var user = SessionUser(ReadForm(c)["session_id"]);
 			if (user == null)
 			{
 				Reply(c, 401, "unknown session");
 				return;
 			}
+			var login = (string)user["login"];
 			var portal = Portal;
 			string token;
 			lock (tokens)
@@ -231,6 +228,14 @@ namespace Stubs.Server
 		private static JObject Tenant(JObject portal, JObject user)
 		{
 			return portal["tenants"].OfType<JObject>().First(t => (string)t["id"] == (string)user["tenant"]);
+		}
+
+		/// <summary>The user of a browser session that the login page started, else null.</summary>
+		private JObject SessionUser(string sessionId)
+		{
+			string login;
+			lock (browserSessions) browserSessions.TryGetValue(sessionId ?? "", out login);
+			return login == null ? null : FindUser(login);
 		}
 
 		/// <summary>The login of a valid bearer token, else null.</summary>
