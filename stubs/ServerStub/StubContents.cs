@@ -92,6 +92,14 @@ namespace Stubs.Server
 				StoreLogs(parts[0], (JArray)JObject.Parse(ReadBody(c))["logs"]);
 				Reply(c, 201, "created");
 			}
+			else if (method == "POST" && path == "application_logs")
+			{
+				// Each application log sent is kept as it came, one file per upload.
+				var dir = Path.Combine(dataDir, "logs", "application_logs");
+				Directory.CreateDirectory(dir);
+				File.WriteAllBytes(Path.Combine(dir, (string)user["login"] + "-" + DateTime.Now.ToString("yyyyMMddHHmmssfff") + ".log"), ((MemoryStream)c.Request.InputStream).ToArray());
+				Reply(c, 201, "created");
+			}
 			else
 			{
 				return false;

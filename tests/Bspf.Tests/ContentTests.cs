@@ -173,6 +173,34 @@ namespace Bspf.Tests
 		}
 
 		[Fact]
+		public async Task ApplicationLogFileIsSentAsItIs()
+		{
+			var service = await env.StartLoggedIn();
+			var hierarchy = (log4net.Repository.Hierarchy.Hierarchy)log4net.LogManager.GetRepository(typeof(ApplicationLogSendingLogic).Assembly);
+			var configured = hierarchy.Configured;
+			// As App.config: a MinimalLock file appender on the root; only warnings, so the run's own lines stay out of the file.
+			var appender = new log4net.Appender.FileAppender { Name = "ApplicationLogAppender", File = Path.Combine(env.Dir, "mpApplication.log"), LockingModel = new log4net.Appender.FileAppender.MinimalLock(),
+				Layout = new log4net.Layout.PatternLayout("%level %logger - %message%newline"), Threshold = log4net.Core.Level.Warn };
+			appender.ActivateOptions();
+			hierarchy.Root.AddAppender(appender);
+			hierarchy.Configured = true;
+			try
+			{
+				log4net.LogManager.GetLogger(typeof(ContentTests)).Warn("a line of the application log");
+				await new ApplicationLogSendingLogic(service.ContextMain).Execute();
+
+				var sent = Directory.GetFiles(Path.Combine(env.DataDir, "logs", "application_logs")).Single();
+				Assert.Equal(File.ReadAllBytes(appender.File), File.ReadAllBytes(sent));
+			}
+			finally
+			{
+				hierarchy.Root.RemoveAppender(appender);
+				appender.Close();
+				hierarchy.Configured = configured;
+			}
+		}
+
+		[Fact]
 		public async Task ContentsAreSearchedByCodeFolderAndCategory()
 		{
 			var service = await env.StartLoggedIn();

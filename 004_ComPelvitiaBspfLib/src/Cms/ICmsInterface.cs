@@ -134,6 +134,13 @@ namespace Com.Pelvitia.Bspf.Lib.Cms
         Task UploadOperationAppLog(IEnumerable<OperationLog> list);
 
         /// <summary>
+        /// サーバーにアプリケーションログをアップロードする
+        /// </summary>
+        /// <param name="log">ログファイルの内容</param>
+        /// <returns></returns>
+        Task UploadApplicationLog(byte[] log);
+
+        /// <summary>
         /// サーバーからメッセージJSONを取得する
         /// </summary>
         /// <param name="auth"></param>

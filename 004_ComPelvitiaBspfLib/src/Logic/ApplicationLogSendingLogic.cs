@@ -52,15 +52,15 @@ namespace Com.Pelvitia.Bspf.Lib.Logic {
 				return;
 			}
 
-			// The log file is read into memory; the stream starts with extra room beyond the
+			// The log file is read into memory; the stream's capacity leaves extra room beyond the
 			// file's current length.
-			using (var ms = new MemoryStream(new byte[logFile.Length + 10000]))
+			using (var ms = new MemoryStream((int)logFile.Length + 10000))
 			using (var fs = logFile.OpenRead()) {
 				await fs.CopyToAsync(ms);
 				
 				ms.Close();
 
-				ms.ToArray();
+				await CmsInterface.UploadApplicationLog(ms.ToArray());
 			}
 		}
 	}

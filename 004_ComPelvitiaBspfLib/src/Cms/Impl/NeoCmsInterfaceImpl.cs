@@ -1003,6 +1003,26 @@ namespace Com.Pelvitia.Bspf.Lib.Cms.Impl
             });
         }
 
+        public async Task UploadApplicationLog(byte[] log)
+        {
+            var req = CreateBasicRequestMesage(HttpMethod.Post, CreateUri("application_logs"));
+            req.Content = new System.Net.Http.ByteArrayContent(log);
+
+            await this.DoRequest(req, async (res) =>
+            {
+                try
+                {
+                    res.EnsureSuccessStatusCode();
+                }
+                catch
+                {
+                    throw new BspfWebException(res);
+                }
+
+                return res.StatusCode;
+            });
+        }
+
         //
         // メッセージの取得
         //
