@@ -189,6 +189,12 @@ namespace Com.Pelvitia.Bspf.Lib.ControlWpf
             {
                 Logger.Error("Error has occurred in disposing context.", ex);
             }
+            var disposableView = wv as IDisposable;
+            if (disposableView != null)
+            {
+                disposableView.Dispose();
+            }
+            webViewHost.Dispose();
 
 
             // Deferred to Loaded priority, so the width is read after the layout pass that follows
