@@ -27,6 +27,8 @@ namespace Com.Pelvitia.Bspf.Lib.Control
 
         public readonly NotifyIcon NotifyIcon;
 
+        private bool isUpdatableMessageShown;
+
         #region Pro
         /// <summary>
         /// サービス
@@ -68,12 +70,11 @@ namespace Com.Pelvitia.Bspf.Lib.Control
 
         #region NotifyIcon_BallonTipClicked() バルーンチップ エリア クリック 処理
         /// <summary>
-        /// Every balloon click raises UpdateMesageClick, whichever message the balloon was showing,
-        /// including the download-queue notice.
+        /// A balloon click raises UpdateMesageClick only when the balloon was showing the update message.
         /// </summary>
         private void NotifyIcon_BallonTipClicked(object sender, EventArgs e)
         {
-            if (this.UpdateMesageClick != null)
+            if (this.isUpdatableMessageShown && this.UpdateMesageClick != null)
             {
                 // Copying to a local avoids a null call if the last subscriber detaches between
                 // the check and the invocation.
@@ -112,6 +113,7 @@ namespace Com.Pelvitia.Bspf.Lib.Control
         /// <param name="icon">吹き出しアイコン</param>
         /// <returns>none</returns>
         public void ShowBalloonTip(int length, string title, string message, ToolTipIcon icon = ToolTipIcon.Info) {
+            isUpdatableMessageShown = false;
             NotifyIcon.ShowBalloonTip(length, title, message, icon);
         }
         #endregion
@@ -123,6 +125,7 @@ namespace Com.Pelvitia.Bspf.Lib.Control
         /// <returns>none</returns>
         public  void ShowUpdatableMessage()
         {
+            isUpdatableMessageShown = true;
             // The timeout is in milliseconds, and the system may show the balloon for a different
             // time.
             NotifyIcon.ShowBalloonTip(10 * 1000, //10s
@@ -139,6 +142,7 @@ namespace Com.Pelvitia.Bspf.Lib.Control
         /// <returns>none</returns>
         public void ShowDownloadQueueEmptyMessage()
         {
+            isUpdatableMessageShown = false;
             NotifyIcon.ShowBalloonTip(5 * 1000, //5s
                                         ControlResources.Label_Info,
                                       MessageResources.Info_Download_Queue_Empty,
