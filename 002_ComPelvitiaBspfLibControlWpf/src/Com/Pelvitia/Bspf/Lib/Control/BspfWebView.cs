@@ -261,10 +261,10 @@ namespace Com.Pelvitia.Bspf.Lib.Control
             var doc = b.Document;
             if (doc == null) return;
             var u = b.Url;
-            var login = s.AutoLoginName.Replace("'", "\\'");
-            // Single quotes are escaped so the values stay inside the quoted JS arguments. A null
+            var login = s.AutoLoginName.Replace("\\", "\\\\").Replace("'", "\\'");
+            // Backslashes and single quotes are escaped so the values stay inside the quoted JS arguments. A null
             // password is sent as an empty string.
-            var password = (s.AutoLoginPassword ?? string.Empty).Replace("'", "\\'");
+            var password = (s.AutoLoginPassword ?? string.Empty).Replace("\\", "\\\\").Replace("'", "\\'");
             // Braces are doubled for string.Format. An undefined requestLogin raises a
             // ReferenceError, which the script's own catch turns into a console message.
             var js = string.Format("try {{ if (requestLogin) {{ requestLogin('{0}', '{1}'); }} else {{ console.log('The requestLogin function is not defined.'); }} }} catch (e) {{ console.log('requestLogin function is not defined.'); }}", login, password);
