@@ -699,6 +699,11 @@ namespace Com.Pelvitia.Bspf.Lib.ControlWpf.Setting
                     // Close ApplicationSetting
                     Window.GetWindow(this).Close();
                 }
+                else
+                {
+                    Logger.Warn("Failed to begin siteDownloading.", e1);
+                    MessageBox.Show(MessageResources.Warn_Dl_Contents_All_Failure, MessageResources.Title_Confirm);
+                }
             }
             catch (Exception e1)
             {
