@@ -94,6 +94,10 @@ namespace Com.Pelvitia.Bspf.Lib.ControlWpf
             timer = new DispatcherTimer(TimeSpan.FromSeconds(1),
                 DispatcherPriority.Normal, this.SliderUpdate, this.Dispatcher);
             timer.Start();
+
+            // 表示中のみタイマーを動作させる
+            this.Loaded += (s, e) => timer.Start();
+            this.Unloaded += (s, e) => timer.Stop();
         }
         #endregion
 
