@@ -87,6 +87,7 @@ namespace Com.Pelvitia.Bspf.Lib.ControlWpf
                         var request = new HttpRequestMessage(HttpMethod.Get, path);
                         using (var response = await client.SendAsync(request))
                         {
+                            response.EnsureSuccessStatusCode();
                             Logger.Info($"Data loading started. ({path})");
                             var result = await response.Content.ReadAsByteArrayAsync();
                             Logger.Info($"Data loading completed. ({path})");
@@ -106,7 +107,7 @@ namespace Com.Pelvitia.Bspf.Lib.ControlWpf
                     var info = new FileInfo(path);
                     var buffer = new byte[info.Length];
 
-                    using (var stream = new BufferedStream(new FileStream(path, FileMode.Open)))
+                    using (var stream = new BufferedStream(new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.Read)))
                     {
                         await stream.ReadAsync(buffer, 0, buffer.Length);
                     }
