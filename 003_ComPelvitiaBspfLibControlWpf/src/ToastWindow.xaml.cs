@@ -100,7 +100,15 @@ namespace Com.Pelvitia.Bspf.Lib.ControlWpf
             }
 
             // Without len the toast stays open until CloseLatest is called.
-            return CurrentWindow = ShowToast("処理中…", len);
+            var window = ShowToast("処理中…", len);
+            window.Closed += (s, e) =>
+            {
+                if (CurrentWindow == window)
+                {
+                    CurrentWindow = null;
+                }
+            };
+            return CurrentWindow = window;
         }
 
         //保存最暫く開いたウインドウ
@@ -119,8 +127,9 @@ namespace Com.Pelvitia.Bspf.Lib.ControlWpf
             {
                 // The reference is cleared in finally, so even if Close throws the next
                 // ShowWaiting opens a new window.
-                CurrentWindow.Close();
-                return CurrentWindow;
+                var window = CurrentWindow;
+                window.Close();
+                return window;
             }
             finally
             {
