@@ -132,7 +132,10 @@ namespace Com.Pelvitia.Bspf.Lib.ControlWpf
         {
             // SizeChanged is raised during the first layout, before Loaded. Window_Loaded depends
             // on this handler having already set ViewerWindow.
-            initViewer(DocumentUrl);
+            if (ViewerWindow == null)
+            {
+                initViewer(DocumentUrl);
+            }
         }
 
         // ==================================================
