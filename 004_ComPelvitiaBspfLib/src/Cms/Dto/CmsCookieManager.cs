@@ -86,7 +86,7 @@ namespace Com.Pelvitia.Bspf.Lib.Cms.Dto {
             string domain = data.Origin;
             // A cookie without key or origin cannot be filed under an origin map, so it is dropped
             // and null is returned.
-            if (key == null || domain == null) {
+            if (key == null || string.IsNullOrEmpty(domain)) {
                 return null;
             }
 
