@@ -262,6 +262,7 @@ namespace Com.Pelvitia.Bspf.Lib.Cms.Dto {
                     var r = RemoveAll(key);
                     ret.AddRange(r);
                 }
+                KeyList.Clear();
 
                 return ret;
             }
