@@ -128,13 +128,13 @@ namespace Com.Pelvitia.Bspf.Lib.Cms.Impl
             Exception err = null;
             // The manifest is read from a fixed name relative to the content root; ret and err are
             // read only after Open's task completes.
-            await this.Open("demeter_manifest.json", async (ins) =>
+            await this.Open("demeter_manifest.json", (ins) =>
             {
                 if (ins != null)
                 {
                     using (var sr = new StreamReader(ins, Encoding.UTF8))
                     {
-                        var txt = await sr.ReadToEndAsync();
+                        var txt = sr.ReadToEnd();
                         JObject m = null;
                         try
                         {
