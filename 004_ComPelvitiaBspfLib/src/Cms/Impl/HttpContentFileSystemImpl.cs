@@ -56,10 +56,11 @@ namespace Com.Pelvitia.Bspf.Lib.Cms.Impl
             System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Tls | System.Net.SecurityProtocolType.Tls11 | System.Net.SecurityProtocolType.Tls12;
             using (HttpClient client = new HttpClient())
             {
-                // The response status is not inspected, so the callback receives the body of
-                // whatever response arrives.
+                // A non-success status raises an exception, so the callback receives only the body
+                // of a successful response.
                 using (HttpResponseMessage resp = await client.GetAsync(this.GetRelativeUri(relPath)))
                 {
+                    resp.EnsureSuccessStatusCode();
                     using (var ins = await resp.Content.ReadAsStreamAsync())
                     {
                         // The stream is disposed as soon as the callback returns, so all reading
