@@ -8,7 +8,7 @@ namespace Com.Pelvitia.Bspf.Lib.Cms.Impl
 {
     /// <summary>
     /// Keeps the download state in one process only, so it is empty after a restart. The dictionary
-    /// has no lock.
+    /// is guarded by a lock on itself.
     /// </summary>
     public class MemoryRealtimeDownloadStateManagerImpl : IRealtimeDownloadStateManager
     {
@@ -31,7 +31,10 @@ namespace Com.Pelvitia.Bspf.Lib.Cms.Impl
         public bool IsDownloading(DownloadState ds)
         {
             string key = this.CreateKey(ds);
-            return KeyMap.ContainsKey(key);
+            lock (KeyMap)
+            {
+                return KeyMap.ContainsKey(key);
+            }
         }
 
         public bool IsDownloading(string uuid)
@@ -44,18 +47,24 @@ namespace Com.Pelvitia.Bspf.Lib.Cms.Impl
         {
             // A second start for the same key throws, so the same content is not fetched twice at
             // once.
-            if(this.IsDownloading(ds))
+            lock (KeyMap)
             {
-                throw new BspfAlreadyProcessingException();
+                if(this.IsDownloading(ds))
+                {
+                    throw new BspfAlreadyProcessingException();
+                }
+                string key = this.CreateKey(ds);
+                KeyMap.Add(key, ds);
             }
-            string key = this.CreateKey(ds);
-            KeyMap.Add(key, ds);
         }
 
         public void EndDownloading(DownloadState ds)
         {
             string key = this.CreateKey(ds);
-            KeyMap.Remove(key);
+            lock (KeyMap)
+            {
+                KeyMap.Remove(key);
+            }
         }
 
         /// <summary>
