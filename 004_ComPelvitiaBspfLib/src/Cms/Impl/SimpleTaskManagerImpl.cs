@@ -88,7 +88,10 @@ namespace Com.Pelvitia.Bspf.Lib.Cms.Impl
                         }
                         // Clearing the field lets the next call start a new refresh; without it, a
                         // single failure would block refreshes forever.
-                        TaskContentStatusUpdate = null;
+                        lock (this)
+                        {
+                            TaskContentStatusUpdate = null;
+                        }
                     }
                 });
             }
@@ -135,7 +138,8 @@ namespace Com.Pelvitia.Bspf.Lib.Cms.Impl
                 {
                     TokenLoginInfoUpdate.Cancel(true);
                 }
-                TokenLoginInfoUpdate = new CancellationTokenSource();
+                var tokenSource = new CancellationTokenSource();
+                TokenLoginInfoUpdate = tokenSource;
                 this.Exception = null;
 
                 // If the token is cancelled before the task starts, Task.Run skips the body, so
@@ -160,11 +164,16 @@ namespace Com.Pelvitia.Bspf.Lib.Cms.Impl
                             }
                             finally
                             {
-                                // A cancelled older task reaching this point clears the fields of
-                                // any newer task started in the meantime, so IsLoginInfoUpdating
-                                // can report false while that task still runs.
-                                TaskLoginInfoUpdate = null;
-                                TokenLoginInfoUpdate = null;
+                                // Only the task that still owns the current token clears the
+                                // fields, so a newer task started in the meantime is kept.
+                                lock (this)
+                                {
+                                    if (TokenLoginInfoUpdate == tokenSource)
+                                    {
+                                        TaskLoginInfoUpdate = null;
+                                        TokenLoginInfoUpdate = null;
+                                    }
+                                }
                             }
                         }
                     },
