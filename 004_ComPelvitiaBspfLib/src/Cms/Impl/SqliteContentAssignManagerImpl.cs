@@ -287,8 +287,12 @@ namespace Com.Pelvitia.Bspf.Lib.Cms.Impl
             {
                 if (next == null)
                 {
-                    // The first (lowest) entry only seeds the expected address; the scan assumes
-                    // the lowest used address is MinimumHost, so a gap below it is never offered.
+                    // The first (lowest) entry seeds the expected address; if MinimumHost itself
+                    // is free it is offered first.
+                    if (t > MinimumHost)
+                    {
+                        return MinimumHost.ToHostString();
+                    }
                     next = t.GetNext();
                     continue;
                 }
