@@ -115,7 +115,7 @@ namespace Com.Pelvitia.Bspf.Lib.Cms.Impl {
                 throw new LoginFailureException(errorMessage, 403);
             }
             #region なりすまし防止対応が戻された場合は元に戻す
-            if (user.ValidPeriodStartAt.Value.Year == 1)
+            if (user.ValidPeriodStartAt.HasValue && user.ValidPeriodStartAt.Value.Year == 1)
             {
                 if (user.ValidPeriodStartAt.Value.Month == 1)
                 {
@@ -125,7 +125,7 @@ namespace Com.Pelvitia.Bspf.Lib.Cms.Impl {
                     }
                 }
             }
-            if (user.ValidPeriodEndAt.Value.Year == 9999)
+            if (user.ValidPeriodEndAt.HasValue && user.ValidPeriodEndAt.Value.Year == 9999)
             {
                 if (user.ValidPeriodEndAt.Value.Month == 12)
                 {
