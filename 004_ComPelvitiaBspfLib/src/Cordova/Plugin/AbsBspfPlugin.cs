@@ -103,7 +103,7 @@ namespace Com.Pelvitia.Bspf.Lib.Cordova.Plugin {
 							base.DispatchCommandResult(new PluginResult(PluginResult.Status.OK, res), callbackId);
 						}
 					} catch (Exception e) {
-						HandleException(e, callbackId, proc, args[0].ToString());
+						HandleException(e, callbackId, proc, args?.Length > 0 ? args[0]?.ToString() : null);
 					} finally {
 						if (man != null)
 						{
@@ -139,7 +139,7 @@ namespace Com.Pelvitia.Bspf.Lib.Cordova.Plugin {
 			{
 				// The sync path returns null after an error, and the error result has already been
 				// dispatched.
-				HandleException(e, callbackId, proc, args[0].ToString());
+				HandleException(e, callbackId, proc, args?.Length > 0 ? args[0]?.ToString() : null);
 				return null;
 			}
 			finally
