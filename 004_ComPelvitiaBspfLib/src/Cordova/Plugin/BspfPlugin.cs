@@ -112,9 +112,10 @@ namespace Com.Pelvitia.Bspf.Lib.Cordova.Plugin {
 			try
 			{
 				Logger.Info("Unauthorized status is detected.");
-				// An auth error is dispatched here and again after the try block, so the callback
-				// can receive two error results.
+				// An auth error is dispatched here; the dispatch after the try block runs only if
+				// this one throws.
 				base.DispatchCommandResult(new PluginResult(PluginResult.Status.ERROR, new BasicActionResponse<int>(ac, exc)), callbackId);
+				return;
 			}
 			catch (Exception e)
 			{
