@@ -61,12 +61,12 @@ namespace Com.Pelvitia.Bspf.Lib.Cordova.Plugin.HtmlApp
             if (option.Argument != null
                 && CONTENT_NOLOAD.Equals(option.Argument.View))
             {      
-                Context.Service.SendBspfMessage(new BspfMessageArgs(Context, "Com.Pelvitia.Bspf.Lib.Dto.BspfMessageArgs.MSG_REQUEST_LOGIN_SERVER_NOLOAD", null));
+                Context.Service.SendBspfMessage(new BspfMessageArgs(Context, BspfMessageArgs.MSG_REQUEST_LOGIN_SERVER_NOLOAD, null));
             } 
             else if (option.Argument != null
                 && CONTENT_LOAD.Equals(option.Argument.View))
             {
-                Context.Service.SendBspfMessage(new BspfMessageArgs(Context, "Com.Pelvitia.Bspf.Lib.Dto.BspfMessageArgs.MSG_REQUEST_LOGIN_SERVER", null));
+                Context.Service.SendBspfMessage(new BspfMessageArgs(Context, BspfMessageArgs.MSG_REQUEST_LOGIN_SERVER, null));
             }
             else
             {
