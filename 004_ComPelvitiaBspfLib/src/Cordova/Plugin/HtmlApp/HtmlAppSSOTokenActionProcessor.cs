@@ -54,10 +54,9 @@ namespace Com.Pelvitia.Bspf.Lib.Cordova.Plugin.HtmlApp
                 {
                     if (item.Trim().StartsWith("FJMOBILESUITEID"))
                     {
-                        // Takes only the text between the first and second '='; a value that
-                        // itself contains '=' is cut short, and an item with no '=' throws
+                        // Takes all the text after the first '='; an item with no '=' throws
                         // IndexOutOfRange.
-                        ssoToken = item.Split('=')[1];
+                        ssoToken = item.Split(new[] { '=' }, 2)[1];
                     }
                 }
             }
