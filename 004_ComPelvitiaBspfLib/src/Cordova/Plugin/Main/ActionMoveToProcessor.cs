@@ -254,6 +254,7 @@ namespace Com.Pelvitia.Bspf.Lib.Cordova.Plugin.Main {
             }
             WebPageDto pageDto = new WebPageDto(Context);
             pageDto.Content = content;
+            pageDto.Path = path;
             pageDto.IsNewTab = newTab;
             await wm.MoveTo(pageDto, true);
             return null;
