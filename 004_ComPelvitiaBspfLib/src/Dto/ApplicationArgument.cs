@@ -132,6 +132,10 @@ namespace Com.Pelvitia.Bspf.Lib.Dto
                 string p1 = segments[1];
                 // The third parameter could be STORE contentId or FOLDER code.
                 string p2 = segments[2];
+                int userIdAt = p2.IndexOf(";userid=");
+                if(userIdAt >= 0) {
+                    p2 = p2.Substring(0, userIdAt);
+                }
                 switch(p1) {
                     case "content/":
                         int i1;
