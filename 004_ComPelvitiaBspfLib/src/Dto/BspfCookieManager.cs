@@ -164,6 +164,17 @@ namespace Com.Pelvitia.Bspf.Lib.Dto
                     cookieMap[val[0]] = dto;
                 }
             }
+            var current = GetByOrigin(origin);
+            if (current != null)
+            {
+                foreach (var k in new List<string>(current.Keys))
+                {
+                    if (!cookieMap.ContainsKey(k))
+                    {
+                        current.Remove(k);
+                    }
+                }
+            }
             return cookieMap;
         }
 
