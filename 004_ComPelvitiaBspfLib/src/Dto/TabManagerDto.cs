@@ -64,7 +64,9 @@ namespace Com.Pelvitia.Bspf.Lib.Dto {
 
 				TabMap[tab.TabId] = tab;
 
-				old?.Dispose();
+				if (!ReferenceEquals(old, tab)) {
+					old?.Dispose();
+				}
 			}
 
 			return old;
