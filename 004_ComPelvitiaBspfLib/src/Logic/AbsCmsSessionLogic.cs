@@ -28,6 +28,8 @@ namespace Com.Pelvitia.Bspf.Lib.Logic {
 
         protected LoginUserDto LoginInfo;
 
+        private bool ownsCmsInterface;
+
         protected Server Server {
             get;
             set;
@@ -47,6 +49,7 @@ namespace Com.Pelvitia.Bspf.Lib.Logic {
             // one consistent set.
             lock (context) {
                 CmsInterface = context.CreateCmsInterface();
+                ownsCmsInterface = true;
                 CmsInterface.AccessToken = context.LoginInfo.AccessToken;
                 Server = context.Server;
                 LoginInfo = context.LoginInfo;
@@ -72,6 +75,11 @@ namespace Com.Pelvitia.Bspf.Lib.Logic {
             // Each non-null optional argument overrides the value copied from the source.
             if (cmsIf != null) {
                 this.CmsInterface = cmsIf;
+                this.ownsCmsInterface = true;
+            } else if (login != null) {
+                this.CmsInterface = src.Context.CreateCmsInterface();
+                this.CmsInterface.AccessToken = login.AccessToken;
+                this.ownsCmsInterface = true;
             }
 
             if (login != null) {
@@ -94,10 +102,11 @@ namespace Com.Pelvitia.Bspf.Lib.Logic {
 
         public virtual void Dispose() {
             try {
-                // IsDisposed is set even if disposing the interface throws. Instances built from
-                // another share that interface, so disposing one of them also disposes it for the
-                // others.
-                this.CmsInterface.Dispose();
+                // IsDisposed is set even if disposing the interface throws. An interface shared
+                // with the source instance is left for that instance to dispose.
+                if (this.ownsCmsInterface) {
+                    this.CmsInterface.Dispose();
+                }
             } finally {
                 this.IsDisposed = true;
             }
