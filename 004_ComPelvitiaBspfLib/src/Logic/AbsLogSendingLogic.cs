@@ -107,9 +107,13 @@ namespace Com.Pelvitia.Bspf.Lib.Logic {
                 // place.
                 Logger.Error( "In " + logicName + ", unexpected error has occurred. (UserId: " + userId + ")", ex );
             } finally {
-                // Releases the user slot so the next run can start. This happens even when the run
-                // was never registered.
-                UserIdExecutingMap.Remove( userId );
+                // Releases the user slot so the next run can start. This happens only for restricted
+                // runs, which are the ones that register a slot.
+                if( this.IsConcurrentRestricted ) {
+                    lock( UserIdExecutingMap ) {
+                        UserIdExecutingMap.Remove( userId );
+                    }
+                }
 
                 Logger.Info( "Sending " + logicName + " process has finished. (UserId: " + userId + ")" );
             }
