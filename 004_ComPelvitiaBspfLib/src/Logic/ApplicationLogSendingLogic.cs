@@ -55,7 +55,7 @@ namespace Com.Pelvitia.Bspf.Lib.Logic {
 			// The log file is read into memory; the stream's capacity leaves extra room beyond the
 			// file's current length.
 			using (var ms = new MemoryStream((int)logFile.Length + 10000))
-			using (var fs = logFile.OpenRead()) {
+			using (var fs = logFile.Open(FileMode.Open, FileAccess.Read, FileShare.ReadWrite)) {
 				await fs.CopyToAsync(ms);
 				
 				ms.Close();
