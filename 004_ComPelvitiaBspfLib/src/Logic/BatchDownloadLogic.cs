@@ -312,10 +312,13 @@ namespace Com.Pelvitia.Bspf.Lib.Logic
                 Name = name,
                 Size = updates.Sum(c => c.SizeForStorage),
             };
-            var ntt = ntt2;
-            // The returned entity is ignored, so the details are tied to ntt's Id whether or not a
-            // duplicate batch already existed.
-            this.Context.PersistenceManager.BatchDownloadManager.RegisterWithDuplicatedCheck(ntt);
+            // When a duplicate batch already exists it is returned as it is, keeping the rows it
+            // already has; only a newly stored batch gets its detail rows.
+            var ntt = this.Context.PersistenceManager.BatchDownloadManager.RegisterWithDuplicatedCheck(ntt2);
+            if (!object.ReferenceEquals(ntt, ntt2))
+            {
+                return ntt;
+            }
 
             // The list is sized to the number of updates, which is also the batch's content count.
             var details = new List<DownloadState>(cnt);
