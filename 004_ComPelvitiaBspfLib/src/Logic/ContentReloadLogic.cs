@@ -112,12 +112,11 @@ namespace Com.Pelvitia.Bspf.Lib.Logic
             try
             {
                 // Keyed by ContentUuid so each server result can be matched back to its cached
-                // entry; a duplicate UUID in the input makes Add throw, which the catch below only
-                // logs, so no status is written for that batch.
+                // entry; for a duplicate UUID in the input the last entry is kept.
                 var targets = new Dictionary<string, Content>(contents.Count);
                 foreach (var content in contents)
                 {
-                    targets.Add(content.ContentUuid, content);
+                    targets[content.ContentUuid] = content;
                 }
 
                 // チェック
