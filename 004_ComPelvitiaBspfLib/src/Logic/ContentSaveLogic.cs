@@ -145,6 +145,7 @@ namespace Com.Pelvitia.Bspf.Lib.Logic {
         var uuid = requestedUuid ?? ContentUtil.GetUuid(id.ToString(), manifest.ContentType);
         rtn = await base.Context.ContentFileSystemManager.Save(uuid, file, manifest, login, this.Server);
       }finally {
+        fs.Dispose();
         // A null result means the archive could not be saved, either because saving returned null
         // or because an exception escaped; the downloaded file is then removed so no orphaned
         // archive stays behind.
