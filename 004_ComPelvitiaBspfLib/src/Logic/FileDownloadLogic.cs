@@ -48,7 +48,7 @@ namespace Com.Pelvitia.Bspf.Lib.Logic
                         string filename = this.FileName;
                         if(string.IsNullOrEmpty(filename))
                         { 
-                            if (contentDispositionHeaderValue != null)
+                            if (contentDispositionHeaderValue != null && !string.IsNullOrEmpty(contentDispositionHeaderValue.FileName))
                             {
                                 filename = contentDispositionHeaderValue.FileName;
                             }
