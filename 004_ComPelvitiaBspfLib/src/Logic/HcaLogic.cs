@@ -30,7 +30,7 @@ namespace Com.Pelvitia.Bspf.Lib.Logic
             {
                 // Entry names are relative to the root, e.g. root "C:\app" and file
                 // "C:\app\js\a.js" give "js\a.js"; the +1 drops the separator.
-                var entryName = file.FullName.Substring(rootDir.FullName.Length+1);
+                var entryName = file.FullName.Substring(rootDir.FullName.TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar).Length+1);
                 zip.CreateEntryFromFile(file.FullName, entryName);
             }
             // Empty directories get no entry, since only files are added.
