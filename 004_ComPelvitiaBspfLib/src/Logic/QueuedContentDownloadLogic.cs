@@ -57,13 +57,15 @@ namespace Com.Pelvitia.Bspf.Lib.Logic
                 return;
             }
             LoginUserDto login = CreateLoginInfo(ds);
-            // A missing user or server returns early and leaves the record in the Running state
-            // set by PrepareForExecuting's batch update, without updating the batch counters.
+            // A missing user or server finishes the record as failed and counts it in its batch
+            // before returning.
             if (login == null) {
+                ProcessFinished(ds, Context.PersistenceManager.DownloadStateManager, false, null);
                 return;
             }
             Server server = CreateServerInfo(ds);
             if (server == null) {
+                ProcessFinished(ds, Context.PersistenceManager.DownloadStateManager, false, null);
                 return;
             }
 
@@ -352,7 +354,7 @@ namespace Com.Pelvitia.Bspf.Lib.Logic
             }
 
             // install contents which are downloaded and save content data to local database.
-            IContentFileSystem target = await Context.ContentFileSystemManager.CreateFileSystem(fi, login, Server);
+            IContentFileSystem target = await Context.ContentFileSystemManager.CreateFileSystem(fi, login, server);
             if (target == null) {
                 // Returns null without deleting the downloaded file, because the try/finally below
                 // has not been entered yet.
@@ -391,7 +393,7 @@ namespace Com.Pelvitia.Bspf.Lib.Logic
         {
             // The session's own interface is used for the current server; other servers get a new
             // interface authorised with the batch's API key.
-            if (ds.ServerId == server.Id)
+            if (ds.ServerId == Server.Id)
             {
                 return CmsInterface;
             }
