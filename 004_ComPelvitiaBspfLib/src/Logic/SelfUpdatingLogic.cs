@@ -109,8 +109,11 @@ namespace Com.Pelvitia.Bspf.Lib.Logic
             var result = DownloadModuleAsync(list);
 
             //モバイル資産管理サーバへ「バージョンアップ（自動）」結果を送信する
-            currentVersionLong = list[0].UpdateVersionNo;
-            SendResult(currentVersionLong, result);
+            if (list.Count > 0)
+            {
+                currentVersionLong = list[0].UpdateVersionNo;
+                SendResult(currentVersionLong, result);
+            }
             return result;
         }
 
