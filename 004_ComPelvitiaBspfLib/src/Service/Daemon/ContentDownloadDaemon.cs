@@ -90,7 +90,7 @@ namespace Com.Pelvitia.Bspf.Lib.Service.Daemon
 				this.ServiceMain.SendBspfMessage(new BspfMessageArgs(this.Context, "Com.Pelvitia.Bspf.Lib.Dto.BspfMessageArgs.MSG_DOWNLOAD_QUEUE_EMPTY", null));
 			}
 			//Cleaning up batch downloads
-			this.CleanupBatchDownload();
+			await this.CleanupBatchDownload();
 
 			Logger.Info("ContentDownloadDaemon has done. " + recordCount + " queued records are completed.");
 		}
@@ -98,7 +98,7 @@ namespace Com.Pelvitia.Bspf.Lib.Service.Daemon
 		/// <summary>
 		/// A batch download is released to a count-zero reference.
 		/// </summary>
-		protected async void CleanupBatchDownload()
+		protected async Task CleanupBatchDownload()
 		{
 			var batchMgrCms = this.Context.PersistenceManager.BatchDownloadManager;
 			// Finished batches are left out of the cleanup.
