@@ -28,7 +28,14 @@ namespace Com.Pelvitia.Bspf.Lib.Service.Daemon
                 return;
             }
 
-            await Execute();
+            try
+            {
+                await Execute();
+            }
+            catch (Exception)
+            {
+                // A failed send is retried on the next timer tick.
+            }
 
         }
 
@@ -45,8 +52,8 @@ namespace Com.Pelvitia.Bspf.Lib.Service.Daemon
 
                 this.CurrentTask = logic.Execute();
 
-                // Exceptions from the sending logic are not caught here and reach OnTimer, which
-                // does not catch them either.
+                // Exceptions from the sending logic are not caught here and reach the caller;
+                // OnTimer catches them.
                 await CurrentTask;
             }
             finally
