@@ -83,7 +83,7 @@ namespace Com.Pelvitia.Bspf.Lib.Service.Http {
                     // which case TryGetValue has set data and the loop keeps going; a later miss
                     // sets data back to null, so a cached hit only survives if no later name is
                     // checked.
-                    if ((!relPath.EndsWith(libDir + s) && !relPath.EndsWith(libVerDir + s)) || ContentCache.TryGetValue(s, out data)) {
+                    if ((!relPath.EndsWith(libDir + s) && !relPath.EndsWith(libVerDir + s)) || TryGetCached(s, out data)) {
                         continue;
                     }
 
@@ -93,11 +93,11 @@ namespace Com.Pelvitia.Bspf.Lib.Service.Http {
             }
 
             if (data == null) {
-                const string hca = "/lib/hca/",hcaVerDir = "/lib/" + DEFAULT_LIB_VERSION + "/";
+                const string hca = "/lib/hca/",hcaVerDir = "/lib/" + DEFAULT_LIB_VERSION + "/hca/";
                 foreach (var s in JsInLibHca) {
                     // Same rule as the library loop: a cached hit sets data but does not end the
                     // loop, and a later non-matching name resets data to null through TryGetValue.
-                    if ((!relPath.EndsWith(hca + s) && !relPath.EndsWith(hcaVerDir + s)) || ContentCache.TryGetValue(s, out data)) {
+                    if ((!relPath.EndsWith(hca + s) && !relPath.EndsWith(hcaVerDir + s)) || TryGetCached(s, out data)) {
                         continue;
                     }
 
@@ -141,8 +141,9 @@ namespace Com.Pelvitia.Bspf.Lib.Service.Http {
         private async Task<byte[]> LoadCordovaPluginData(string relPath, string pluginDirAndName, string dirPath) {
             // Plugin entries are keyed by the full request path, not the file name, so the same
             // file reached by two URLs is read and stored twice.
-            if (ContentCache.ContainsKey(relPath)) {
-                return ContentCache[relPath];
+            byte[] cached;
+            if (TryGetCached(relPath, out cached)) {
+                return cached;
             }
 
             string dir = Path.GetDirectoryName(Assembly.GetEntryAssembly().Location);
@@ -157,6 +158,9 @@ namespace Com.Pelvitia.Bspf.Lib.Service.Http {
             }
 
             var info = new FileInfo(target);
+            if (!info.Exists) {
+                return null;
+            }
             byte[] rt;
             using (var fs = info.OpenRead()) {
                 using (var ms = new MemoryStream()) {
@@ -180,12 +184,19 @@ namespace Com.Pelvitia.Bspf.Lib.Service.Http {
             return rt;
         }
 
+        private bool TryGetCached(string key, out byte[] data) {
+            lock (ContentCache) {
+                return ContentCache.TryGetValue(key, out data);
+            }
+        }
+
         private byte[] LoadResourcesJs() {
             const string fname = "bspf_resources.js";
             // The built script is cached under its file name, so resource and code list texts are
             // read once per instance.
-            if (ContentCache.ContainsKey(fname)) {
-                return ContentCache[fname];
+            byte[] cached;
+            if (TryGetCached(fname, out cached)) {
+                return cached;
             }
 
             var sb = new StringBuilder(8192);
@@ -227,9 +238,11 @@ namespace Com.Pelvitia.Bspf.Lib.Service.Http {
             sb.AppendLine("})();");
 
             var byteData = Encoding.UTF8.GetBytes(sb.ToString());
-            // Written without the lock, so two first requests may both build the script; the
-            // indexer then overwrites rather than throws.
-            ContentCache[fname] = byteData;
+            // Two first requests may both build the script; the indexer then overwrites rather than
+            // throws.
+            lock (ContentCache) {
+                ContentCache[fname] = byteData;
+            }
             return byteData;
         }
 
@@ -275,8 +288,9 @@ namespace Com.Pelvitia.Bspf.Lib.Service.Http {
         protected virtual async Task<byte[]> LoadAssetData(string fname, string dirPath = null) {
             // Keyed by bare file name, so two files with the same name in different folders share
             // one entry.
-            if (ContentCache.ContainsKey(fname)) {
-                return ContentCache[fname];
+            byte[] cached;
+            if (TryGetCached(fname, out cached)) {
+                return cached;
             }
 
             string dir = Path.GetDirectoryName(Assembly.GetEntryAssembly().Location);
