@@ -9,15 +9,22 @@ namespace Com.Pelvitia.Bspf.Lib.Service.Http
     public class ScrambledPathInfo
     {
         /// <summary>
-        /// Guards key generation so concurrent constructors read the clock one at a time; two calls
-        /// in the same tick still yield the same key.
+        /// Guards key generation so concurrent constructors read the clock one at a time; a call
+        /// in the same tick as an earlier one gets the next unused value.
         /// </summary>
         private static object LockedObject = new object();
+        private static long LastId;
         private static long CreateId()
         {
             lock (LockedObject)
             {
-                return System.DateTime.Now.Ticks;
+                long id = System.DateTime.Now.Ticks;
+                if (id <= LastId)
+                {
+                    id = LastId + 1;
+                }
+                LastId = id;
+                return id;
             }
         }
 
