@@ -211,7 +211,16 @@ namespace Com.Pelvitia.Bspf.Lib.Persistence.Entity
             {
                 return false;
             }
-            return key.StartsWith(this.SsoTarget);
+            if (!key.StartsWith(this.SsoTarget))
+            {
+                return false;
+            }
+            Uri target;
+            if (!Uri.TryCreate(sso, UriKind.Absolute, out target) || !uri.IsAbsoluteUri)
+            {
+                return false;
+            }
+            return (target.Host == uri.Host) && (target.Port == uri.Port);
         }
         #endregion
         #endregion
