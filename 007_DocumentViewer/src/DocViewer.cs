@@ -333,6 +333,7 @@ namespace DocumentViewer
 			int page = GetCurrentPage();
 			Rect window = mWindowRect;
 			ImageQueueItem imageItem = GetImageItemOfFitPage(page, window);
+			if (imageItem == null) return false;
 			return GetPageImageOfPage(page, imageItem.width, imageItem.height, imageItem.zoom);
 	    }
 
@@ -344,6 +345,7 @@ namespace DocumentViewer
 			int page = GetCurrentPage();
 			Rect window = mWindowRect;
 			ImageQueueItem imageItem = GetImageItemOfFitHeight(page, window);
+			if (imageItem == null) return false;
 			return GetPageImageOfPage(page, imageItem.width, imageItem.height, imageItem.zoom);
 	    }
 
@@ -355,6 +357,7 @@ namespace DocumentViewer
 			int page = GetCurrentPage();
 			Rect window = mWindowRect;
 			ImageQueueItem imageItem = GetImageItemOfFitWidth(page, window);
+			if (imageItem == null) return false;
 			return GetPageImageOfPage(page, imageItem.width, imageItem.height, imageItem.zoom);
 	    }
 		
