@@ -189,11 +189,12 @@ namespace PDFViewer
             {
                 return false;
             }
+            PdfDocHandle newDocHandle;
             try
             {
                 // A password failure notifies the host and returns false. The host is then
                 // expected to call SetPassword and OpenDocument again.
-                mDocHandle = PdfDocument.LoadDocumentFromMemoryAsync(mPdfFile.file, mPdfFile.path, mPassword);
+                newDocHandle = PdfDocument.LoadDocumentFromMemoryAsync(mPdfFile.file, mPdfFile.path, mPassword);
             } 
             catch (PasswordException ex)
             {
@@ -207,6 +208,19 @@ namespace PDFViewer
             {
                 return false;
             }
+
+            if (mPageHandle.pointer != 0)
+            {
+                PdfPage.ClosePage(mPageHandle);
+            }
+            try
+            {
+                PdfDocument.CloseDocument(mDocHandle);
+            }
+            catch (Exception)
+            {
+            }
+            mDocHandle = newDocHandle;
 
             mTotalPageCount = PdfDocument.GetPageCount(mDocHandle);
             // Opening always starts on the first page and fits it to the window.
