@@ -82,6 +82,7 @@ namespace PDFViewerEngineRuntime
 			if (ret != 0)
 			{
 				Marshal.FreeHGlobal(p_path);
+				p_path = IntPtr.Zero;
 				throw new Exception();
 			}
 			return true;
@@ -98,6 +99,7 @@ namespace PDFViewerEngineRuntime
 			PdfLibWrapper.FSDestroyLibrary();
 			PdfLibWrapper.FSMemDestroyMemory();
 			Marshal.FreeHGlobal(p_path);
+			p_path = IntPtr.Zero;
 			return true;
 		}
 	}
