@@ -1,20 +1,22 @@
 using System;
+using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using System.Security.Policy;
 
 namespace PDFViewerEngineRuntime
 {
 	/// <summary>
-	/// Opens and closes documents. The file reader sits in one static field, so only one open
-	/// document at a time gets its reader released on close.
+	/// Opens and closes documents. Each open document's file reader is kept by its handle and
+	/// released when that document is closed.
 	/// </summary>
 	public sealed class PdfDocument
 	{
 		public PdfDocument() { }
 		/// <summary>
-		/// The file reader of the most recent load. CloseDocument releases it and resets it to 0.
+		/// The file reader of the most recent load.
 		/// </summary>
 		static int fileRead;
+		private static readonly Dictionary<int, int> readers = new Dictionary<int, int>();
 
 		public static PdfBase.PdfDocHandle LoadDocument(string path, string password)
 		{
@@ -72,6 +74,7 @@ namespace PDFViewerEngineRuntime
 			int pointer = Marshal.ReadInt32((IntPtr)p);
 			PdfBase.PdfDocHandle handle = new PdfBase.PdfDocHandle();
 			handle.pointer = pointer;
+			readers[pointer] = fileRead;
 
 			Marshal.FreeHGlobal(p_fileRead);
 			Marshal.FreeHGlobal(p_path);
@@ -149,6 +152,7 @@ namespace PDFViewerEngineRuntime
 			int pointer = Marshal.ReadInt32((IntPtr)p);
 			PdfBase.PdfDocHandle handle = new PdfBase.PdfDocHandle();
 			handle.pointer = pointer;
+			readers[pointer] = fileRead;
 
 			Marshal.FreeHGlobal(p_fileRead);
 			Marshal.FreeHGlobal(p_filename);
@@ -174,10 +178,15 @@ namespace PDFViewerEngineRuntime
 			{
 				throw new Exception();
 			}
-			if (fileRead != 0)
+			int reader;
+			if (readers.TryGetValue(dHandle.pointer, out reader))
 			{
-				PdfLibWrapper.FSFileReadRelease(fileRead);
-				fileRead = 0;
+				PdfLibWrapper.FSFileReadRelease(reader);
+				readers.Remove(dHandle.pointer);
+				if (fileRead == reader)
+				{
+					fileRead = 0;
+				}
 			}
 			return true;
 		}
