@@ -60,15 +60,15 @@ namespace PDFViewerEngineRuntime
 
 			RectAngle rect = new RectAngle()
 			{
-				left = frame.start_x,
-				top = frame.start_y,
-				right = frame.start_x + frame.width,
-				bottom = frame.start_y + frame.height
+				left = 0,
+				top = 0,
+				right = frame.width,
+				bottom = frame.height
 			};
 			IntPtr p_rect = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(RectAngle)));
 			Marshal.StructureToPtr(rect, p_rect, true);
 
-			ret = PdfLibWrapper.FPDFRenderPageStart(dibHandle, handle.pointer, frame.start_x, frame.start_y, frame.width, frame.height, PdfBase.ROTATE_NONE, 0, p_rect, 0);
+			ret = PdfLibWrapper.FPDFRenderPageStart(dibHandle, handle.pointer, -frame.start_x, -frame.start_y, frame.width, frame.height, PdfBase.ROTATE_NONE, 0, p_rect, 0);
 			
 			if (ret != 0)
 			{
