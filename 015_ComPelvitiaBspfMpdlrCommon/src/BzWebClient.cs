@@ -31,13 +31,6 @@ namespace Com.Pelvitia.Bspf.Mpdlr.Common
 
         private Int32 progressNotifyInterval = BzWebClient.PROGRESS_INTERVAL;
 
-        /// <summary>
-        /// The event is static and shared by every instance and every download; each completed
-        /// response or read callback sets it and nothing here resets it, so a timeout wait
-        /// registered after it is set fires at once with timedOut false.
-        /// </summary>
-        private static ManualResetEvent allDone = new ManualResetEvent(false);
-
         // 非同期ダウンロード用状態オブジェクトクラス
         internal class AsyncDownloadState
         {
@@ -74,6 +67,9 @@ namespace Com.Pelvitia.Bspf.Mpdlr.Common
             /// or cancel is dropped.
             /// </summary>
             public volatile bool completed = false;
+
+            // Set when the response or read callbacks finish, ending this download's timeout wait.
+            public ManualResetEvent responseDone = new ManualResetEvent(false);
 
             // 後始末
             public void Terminate()
@@ -167,9 +163,17 @@ namespace Com.Pelvitia.Bspf.Mpdlr.Common
             byte[] data = Encoding.UTF8.GetBytes(postData);
             HttpWebRequest req = this.CreateHttpWebRequest(path, boundary, data.Length);
 
-            using (Stream stream = req.GetRequestStream())
+            try
             {
-                stream.Write(data, 0, data.Length);
+                using (Stream stream = req.GetRequestStream())
+                {
+                    stream.Write(data, 0, data.Length);
+                }
+            }
+            catch (WebException ex)
+            {
+                response.SetException(ex);
+                return false;
             }
 
             HttpWebResponse webResponse = null;
@@ -268,7 +272,8 @@ namespace Com.Pelvitia.Bspf.Mpdlr.Common
                 {
                     long totalSize = 0;
                     using (Stream stream = webResponse.GetResponseStream())
-                    using (FileStream fileStream = new FileStream(downloadFilePath, FileMode.OpenOrCreate))
+                    using (FileStream fileStream = new FileStream(downloadFilePath,
+                        webResponse.StatusCode == HttpStatusCode.PartialContent ? FileMode.OpenOrCreate : FileMode.Create))
                     {
                         if (webResponse.StatusCode == HttpStatusCode.PartialContent)
                         {
@@ -370,7 +375,7 @@ namespace Com.Pelvitia.Bspf.Mpdlr.Common
 
                 // レスポンス取得タイムアウトイベント登録
                 ThreadPool.RegisterWaitForSingleObject(
-                    allDone,
+                    state.responseDone,
                     new WaitOrTimerCallback(TimeoutCallback),
                     state,
                     state.bzWebClient.httpTimeout,
@@ -461,8 +466,8 @@ namespace Com.Pelvitia.Bspf.Mpdlr.Common
 
                         // データの読み込みをすぐ非同期で開始
                         stream.BeginRead(state.buffer, 0, state.buffer.Length, AsyncReadCallback, state);
-                        // Returns without setting allDone: the read callbacks continue the
-                        // download and allDone is set when they finish.
+                        // Returns without setting responseDone: the read callbacks continue the
+                        // download and responseDone is set when they finish.
                         return;
                     }
                     else
@@ -488,7 +493,7 @@ namespace Com.Pelvitia.Bspf.Mpdlr.Common
             }
 
             // TimeoutCallbackによるAbortを防ぐ
-            allDone.Set();
+            state.responseDone.Set();
         }
 
         /// <summary>
@@ -565,7 +570,7 @@ namespace Com.Pelvitia.Bspf.Mpdlr.Common
                     lock (state.responseStream)
                     {
                         state.responseStream.BeginRead(state.buffer, 0, state.buffer.Length, AsyncReadCallback, state);
-                        // Returns without setting allDone, so the timeout still applies across the
+                        // Returns without setting responseDone, so the timeout still applies across the
                         // whole body transfer.
                         return;
                     }
@@ -586,7 +591,7 @@ namespace Com.Pelvitia.Bspf.Mpdlr.Common
             }
 
             // タイムアウトのAbortを防ぐ
-            allDone.Set();
+            state.responseDone.Set();
         }
 
         /// <summary>
