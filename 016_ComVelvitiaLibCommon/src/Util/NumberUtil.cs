@@ -130,19 +130,19 @@ namespace Com.Velvitia.Lib.Common.Util
             string[] sizeStrList = { "", "K", "M", "G", "T", "P", "E", "Z", "Y" };
 
             int idx = 0;
-            // Integer division truncates at every step, so 1536 with p=1024 prints "1KB", not
-            // "1.5KB", and the specifier's decimals never show. A p of 1 or less never ends this
-            // loop.
-            while (size >= p)
+            // The size is divided as a double, so 1536 with p=1024 prints "1.5KB" and the
+            // specifier's decimals show. A p of 1 or less never ends this loop.
+            double value = size;
+            while (value >= p)
             {
-                size /= p;
+                value /= p;
                 idx++;
             }
 
             // Any size below p, including zero and negatives, is reported as "1KB".
             if (idx == 0) return "1KB";
             // Past the last unit the prefix becomes "-", e.g. "1-B".
-            return String.Format("{0}{1}B", size.ToString(specifier), (idx < sizeStrList.Length) ? sizeStrList[idx] : "-");
+            return String.Format("{0}{1}B", value.ToString(specifier), (idx < sizeStrList.Length) ? sizeStrList[idx] : "-");
         }
     }
 }
