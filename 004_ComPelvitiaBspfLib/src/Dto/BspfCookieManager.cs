@@ -101,7 +101,7 @@ namespace Com.Pelvitia.Bspf.Lib.Dto
 
             var key = data.Key;
             var origin = data.Origin;
-            if (key == null || origin == null)
+            if (key == null || string.IsNullOrEmpty(origin))
             {
                 return null;
             }
