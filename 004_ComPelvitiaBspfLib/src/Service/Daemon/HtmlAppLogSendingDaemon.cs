@@ -46,7 +46,14 @@ namespace Com.Pelvitia.Bspf.Lib.Service.Daemon
                 return;
             }
 
-            await Execute();
+            try
+            {
+                await Execute();
+            }
+            catch (Exception)
+            {
+                // A failed send is retried on the next timer tick.
+            }
         }
 
         /// <summary>
@@ -64,8 +71,8 @@ namespace Com.Pelvitia.Bspf.Lib.Service.Daemon
 
                 this.CurrentTask = logic.Execute();
 
-                // Exceptions from the sending logic pass through to the caller; only the finally
-                // block runs.
+                // Exceptions from the sending logic pass through to the caller; OnTimer catches
+                // them.
                 await CurrentTask;
             }
             finally
