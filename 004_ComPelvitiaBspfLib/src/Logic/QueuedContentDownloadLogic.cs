@@ -374,6 +374,7 @@ namespace Com.Pelvitia.Bspf.Lib.Logic
             }
             finally
             {
+                target.Dispose();
                 // if tenant file removal is failed, it may cause trouble in the future.
                 if (downloadedContent == null) {
                     try {
