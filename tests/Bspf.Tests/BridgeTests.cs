@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
+using System.Threading;
 using System.Threading.Tasks;
 using Com.Pelvitia.Bspf.Lib.Cordova.Plugin.Main;
 using Com.Pelvitia.Bspf.Lib.Dto;
@@ -231,6 +232,13 @@ namespace Bspf.Tests
 			Assert.Equal("127.0.0.2", (string)list.Single()["hostName"]);
 			Bspf("operateContentAssign", new { operationType = "DELETE", ids = new[] { (int)list[0]["id"] } });
 			Assert.Empty((JArray)Bspf("operateContentAssign", new { operationType = "SELECT" })["result"]["list"]);
+
+			// The lowest address, freed while a higher one is in use, is offered again.
+			var assigns = Context.PersistenceManager.ContentAssignManager;
+			var first = assigns.AssignHost(app);
+			assigns.AssignHost(new Content { ContentUuid = "c-102", UserId = app.UserId, ServerId = app.ServerId });
+			Bspf("operateContentAssign", new { operationType = "DELETE", ids = new[] { first.Id } });
+			Assert.Equal("127.0.0.2", assigns.AssignHost(new Content { ContentUuid = "c-103", UserId = app.UserId, ServerId = app.ServerId }).HostName);
 		}
 
 		[Fact]
@@ -261,6 +269,10 @@ namespace Bspf.Tests
 			var url = ((BrowserMessageDto)service.Messages.Single(m => m.MessageId == BspfMessageArgs.MSG_NEW_BROWSER).Argument).Url;
 			Assert.Equal("127.0.0.2", new Uri(url).Host);
 			Assert.Contains("Product app", await new System.Net.Http.HttpClient().GetStringAsync(url));
+
+			// Online, a folder opens at the path asked for.
+			Assert.Equal(200, Code(Bspf("moveTo", new { contentId = "1", type = "000", path = "list.html" })));
+			Assert.EndsWith("/list.html", service.Browser.Url.ToString());
 		}
 
 		// ---- HtmlApp ----
@@ -451,9 +463,13 @@ namespace Bspf.Tests
 		{
 			await Ready();
 			env.Server.RevokeTokens("alice");
-			var answer = Answer(service.Browser.Call("Bspf", "checkDownloading", JsonConvert.SerializeObject(new { argument = new { ids = new[] { "1" }, type = "000" } })));
+			var script = service.Browser.Call("Bspf", "checkDownloading", JsonConvert.SerializeObject(new { argument = new { ids = new[] { "1" }, type = "000" } }));
+			var answer = Answer(script);
 			Assert.Equal(9, answer.Item1);
 			Assert.Equal(401, (int)answer.Item2["status"]["code"]);
+			// The callback is answered once.
+			Thread.Sleep(200);
+			Assert.Single(service.Browser.Scripts, s => s.StartsWith(script.Substring(0, script.IndexOf(','))));
 		}
 	}
 }
