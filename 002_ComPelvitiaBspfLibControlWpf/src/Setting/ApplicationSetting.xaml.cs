@@ -264,7 +264,7 @@ namespace Com.Pelvitia.Bspf.Lib.ControlWpf.Setting
 
                 // The save message is sent only after every setting above has been assigned, so
                 // the save sees the complete set.
-                c.Service.SendBspfMessage(new BspfMessageArgs(Context, "Com.Pelvitia.Bspf.Lib.Dto.BspfMessageArgs.MSG_SAVE_SETTING", null));
+                c.Service.SendBspfMessage(new BspfMessageArgs(Context, BspfMessageArgs.MSG_SAVE_SETTING, null));
 
                 // Reset the setting value confirmation flag
                 InitFlags();

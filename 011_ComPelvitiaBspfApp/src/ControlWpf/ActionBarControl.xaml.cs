@@ -580,7 +580,7 @@ namespace Com.Pelvitia.Bspf.App.ControlWpf
 				}
 			});
 			var info = new SelfUpdateInfoDto(arg, "dummy.version");
-			ContextMain.Service.SendBspfMessage(new BspfMessageArgs(ContextMain, "Com.Pelvitia.Bspf.Lib.Dto.BspfMessageArgs.MSG_UPDATE_AVAILABLE", info));
+			ContextMain.Service.SendBspfMessage(new BspfMessageArgs(ContextMain, BspfMessageArgs.MSG_UPDATE_AVAILABLE, info));
 		}
 
 		/// <summary>

@@ -79,7 +79,7 @@ namespace Com.Pelvitia.Bspf.Lib.Cms.Impl {
                 LoadPage(url, tabId);
                 return;
             }
-            Context.Service.SendBspfMessage(new BspfMessageArgs(Context, "Com.Pelvitia.Bspf.Lib.Dto.BspfMessageArgs.MSG_NEW_BROWSER", new BrowserMessageDto(Context, url, content)));
+            Context.Service.SendBspfMessage(new BspfMessageArgs(Context, BspfMessageArgs.MSG_NEW_BROWSER, new BrowserMessageDto(Context, url, content)));
         }
 
         public void OpenDocumentViewer(String url, Content c = null) {
@@ -402,10 +402,10 @@ namespace Com.Pelvitia.Bspf.Lib.Cms.Impl {
             }
             switch (dto.MessageType) {
                 case NotificationMessageType.TextFromResource:
-                    Context.Service.SendBspfMessage(new BspfMessageArgs(Context, "Com.Pelvitia.Bspf.Lib.Dto.BspfMessageArgs.MSG_SHOW_MESSAGE", dto));
+                    Context.Service.SendBspfMessage(new BspfMessageArgs(Context, BspfMessageArgs.MSG_SHOW_MESSAGE, dto));
                     break;
                 case NotificationMessageType.Toast:
-                    Context.Service.SendBspfMessage(new BspfMessageArgs(Context, "Com.Pelvitia.Bspf.Lib.Dto.BspfMessageArgs.MSG_SHOW_TOAST", dto));
+                    Context.Service.SendBspfMessage(new BspfMessageArgs(Context, BspfMessageArgs.MSG_SHOW_TOAST, dto));
                     break;
             }
         }

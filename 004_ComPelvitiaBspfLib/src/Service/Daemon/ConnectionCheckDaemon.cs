@@ -154,7 +154,7 @@ namespace Com.Pelvitia.Bspf.Lib.Service.Daemon
 					if(this._expiredAccessToken == null) this._expiredAccessToken = this.Context.LoginInfo.AccessToken; //上書きされてる
 						
 					ConnectionCheckDaemon.Logger.Info("APIKey is unavailable.");
-					this.ServiceMain.SendBspfMessage(new BspfMessageArgs(this.Context, "Com.Pelvitia.Bspf.Lib.Dto.BspfMessageArgs.MSG_UPDATE_APIKEY", null));
+					this.ServiceMain.SendBspfMessage(new BspfMessageArgs(this.Context, BspfMessageArgs.MSG_UPDATE_APIKEY, null));
 				}
 			}
 			catch(Exception ex2)

@@ -87,7 +87,7 @@ namespace Com.Pelvitia.Bspf.Lib.Service.Daemon
 			   && (userId == this.Context.LoginInfo.UserId)
 			   && (serverId == this.Context.Server.Id))
 			{
-				this.ServiceMain.SendBspfMessage(new BspfMessageArgs(this.Context, "Com.Pelvitia.Bspf.Lib.Dto.BspfMessageArgs.MSG_DOWNLOAD_QUEUE_EMPTY", null));
+				this.ServiceMain.SendBspfMessage(new BspfMessageArgs(this.Context, BspfMessageArgs.MSG_DOWNLOAD_QUEUE_EMPTY, null));
 			}
 			//Cleaning up batch downloads
 			await this.CleanupBatchDownload();

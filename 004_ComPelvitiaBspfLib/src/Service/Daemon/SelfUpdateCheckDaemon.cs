@@ -118,7 +118,7 @@ namespace Com.Pelvitia.Bspf.Lib.Service.Daemon
             // The version shown is taken from the first entry only.
             SelfUpdateInfoDto _dto = new SelfUpdateInfoDto(logic.CreateArgument(updateAvailable), SystemUtil.GetVersionString(updateAvailable[0].UpdateVersionNo, true));
 
-            Context.Service.SendBspfMessage(new BspfMessageArgs(Context, "Com.Pelvitia.Bspf.Lib.Dto.BspfMessageArgs.MSG_UPDATE_AVAILABLE", _dto));
+            Context.Service.SendBspfMessage(new BspfMessageArgs(Context, BspfMessageArgs.MSG_UPDATE_AVAILABLE, _dto));
 
             return true;
         }
@@ -128,7 +128,7 @@ namespace Com.Pelvitia.Bspf.Lib.Service.Daemon
             // 最新モジュールが見つかったら確認聞く
             SelfUpdateInfoDto _dto = new SelfUpdateInfoDto(logic, updateAvailable, SystemUtil.GetVersionString(updateAvailable[0].UpdateVersionNo, true));
 
-            Context.Service.SendBspfMessage(new BspfMessageArgs(Context, "Com.Pelvitia.Bspf.Lib.Dto.BspfMessageArgs.MSG_UPDATE_AVAILABLE", _dto));
+            Context.Service.SendBspfMessage(new BspfMessageArgs(Context, BspfMessageArgs.MSG_UPDATE_AVAILABLE, _dto));
 
             return true;
         }

@@ -46,7 +46,7 @@ namespace Com.Pelvitia.Bspf.Lib.Cordova.Plugin.Main
                     // propagates and no result is returned.
                     if (e.StatusCode == 429)
                     {
-                        Context.Service.SendBspfMessage(new BspfMessageArgs(this.Context, "Com.Pelvitia.Bspf.Lib.Dto.BspfMessageArgs.MSG_LOGIN_USER_TOO_MANY_REQUESTS", null));
+                        Context.Service.SendBspfMessage(new BspfMessageArgs(this.Context, BspfMessageArgs.MSG_LOGIN_USER_TOO_MANY_REQUESTS, null));
                     }
                     else
                     {

@@ -54,7 +54,7 @@ namespace Com.Pelvitia.Bspf.Lib.Cordova.Plugin.Main
             }, true);
 
             //ログイン完了メッセージを送信する
-            Context.Service.SendBspfMessage(new Lib.Dto.BspfMessageArgs(Context, "Com.Pelvitia.Bspf.Lib.Dto.BspfMessageArgs.MSG_LOGIN_FINISHED", null));
+            Context.Service.SendBspfMessage(new Lib.Dto.BspfMessageArgs(Context, Lib.Dto.BspfMessageArgs.MSG_LOGIN_FINISHED, null));
 
             //可能ならログ送信も開始する
             ExecuteLogSending();

@@ -603,7 +603,7 @@ namespace Com.Pelvitia.Bspf.Lib.Control
                 Logger.Info("ClearHistory is finished.");
             }
             // The action bar is told to refresh because back availability has changed.
-            Context.Service.SendBspfMessage(new BspfMessageArgs(Context, "Com.Pelvitia.Bspf.Lib.Dto.BspfMessageArgs.MSG_UPDATE_ACTIONBAR_STATUS_REQUEST", null));
+            Context.Service.SendBspfMessage(new BspfMessageArgs(Context, BspfMessageArgs.MSG_UPDATE_ACTIONBAR_STATUS_REQUEST, null));
         }
 
         /// <summary>
