@@ -99,20 +99,19 @@ namespace Com.Pelvitia.Bspf.Lib.Logic
                 entity.ContentUuid = "m-json";
                 entity.ContentName = "MessageJson";
                 entity.ContentTypeAsContentType = ContentType.MessageJson;
-                Content entity2 = entity;
-                ContentUtil.Populate(entity2, this.LoginInfo, this.Server);
+                ContentUtil.Populate(entity, this.LoginInfo, this.Server);
             }
             entity.Description = text;
             // The ETag is read from the JSON body rather than a response header, so a body without
             // "etag" clears it and forces a full reload next time.
             entity.ETag = JsonUtil.OptString(jObject, "etag", null);
-            entity.DownloadedAt = new DateTime?(now);
+            entity.DownloadedAt = now;
             // All timestamps share one local time, so the entry reads as checked and updated on
             // the server at the same instant.
             entity.LastCheckTimeOnCmsAt = now;
-            entity.LastUpdatedOnCmsAt = new DateTime?(now);
+            entity.LastUpdatedOnCmsAt = now;
             entity.UpdatedAt = now;
-            entity.UpdatedAtOnCmsOnDownloaded = new DateTime?(now);
+            entity.UpdatedAtOnCmsOnDownloaded = now;
             contentCacheManager.RegisterOrUpdate(entity);
             return entity;
         }

@@ -300,12 +300,12 @@ namespace Com.Pelvitia.Bspf.Lib.Cms.Impl
 
             // User id order: the given login, then the content's user, then the current login.
             int userId = lu == null ? (c.UserId == null ? Context.LoginInfo.UserId : (int)c.UserId) : lu.UserId;
-            DirectoryInfo folder = Context.Settings.GetPathOfArchiveCacheSaved(userId, (int)((int?)serverId));
+            DirectoryInfo folder = Context.Settings.GetPathOfArchiveCacheSaved(userId, (int)serverId);
             if(c.IsDownloadRestricted)
             {
                 folder = c.ContentTypeAsContentType == Com.Pelvitia.Bspf.Lib.Persistence.CDef.ContentType.HTMLApplication ?
-                    Context.Settings.GetPathOfArchiveCacheForNotSavedContents(userId, (int)((int?)serverId)) :      //HTMLApplicationの場合は、NotSavedフォルダ
-                    Context.Settings.GetPathOfArchiveCacheForOnlineOnlyContents(userId, (int)((int?)serverId));     //HTML以外のteapの場合は、OnlineOnlyフォルダ
+                    Context.Settings.GetPathOfArchiveCacheForNotSavedContents(userId, (int)serverId) :      //HTMLApplicationの場合は、NotSavedフォルダ
+                    Context.Settings.GetPathOfArchiveCacheForOnlineOnlyContents(userId, (int)serverId);     //HTML以外のteapの場合は、OnlineOnlyフォルダ
             }
             string path = Path.Combine(folder.FullName, GetArchiveFileName(c.ContentUuid));
 

@@ -22,10 +22,10 @@ namespace Com.Pelvitia.Bspf.Lib.Cordova.Plugin.Main
     {
       BasicActionArgument<ActionLoadContentsInfo.LoadContentsInfoArgument> arg = PluginUtil.ParseCommandOption<ActionLoadContentsInfo.LoadContentsInfoArgument>(args);
       // CreateResult runs on a pool thread so the cache lookups do not block the caller.
-      return (IActionResponse) await Task.Run<BasicActionResponse<ActionLoadContentsInfo.LoadContentsInfoResult>>((() => new BasicActionResponse<ActionLoadContentsInfo.LoadContentsInfoResult>((IActionArgument) arg)
+      return await Task.Run<BasicActionResponse<ActionLoadContentsInfo.LoadContentsInfoResult>>(() => new BasicActionResponse<ActionLoadContentsInfo.LoadContentsInfoResult>(arg)
       {
         Result = this.CreateResult(arg)
-      }));
+      });
     }
 
     /// <summary>
@@ -36,7 +36,7 @@ namespace Com.Pelvitia.Bspf.Lib.Cordova.Plugin.Main
     {
       ActionLoadContentsInfo.LoadContentsInfoArgument infoArgument = arg.Argument;
       if (infoArgument == null)
-        return (ActionLoadContentsInfo.LoadContentsInfoResult) null;
+        return null;
       // Capacity is the content count plus the folder count, and a null list counts as zero. For
       // example, 3 contents and 2 folders give capacity 5. Content uuids come first, then folder
       // uuids.
@@ -54,33 +54,33 @@ namespace Com.Pelvitia.Bspf.Lib.Cordova.Plugin.Main
       LoginUserDto loginInfo = this.Context.LoginInfo;
       // The lookup is limited to the signed-in user's usual tags, so uuids it does not return are
       // absent from the result. Nothing reports which ones were left out.
-      IList<Content> byUuids = this.Context.PersistenceManager.ContentCacheManager.GetByUuids(loginInfo, (IList<string>) contentUuids, new ContentOptionCondition()
+      IList<Content> byUuids = this.Context.PersistenceManager.ContentCacheManager.GetByUuids(loginInfo, contentUuids, new ContentOptionCondition()
       {
         TagsIncluded = this.Context.TagManager.GetTagListUsual(loginInfo)
       });
       List<Content> contentList = new List<Content>(byUuids.Count);
-      List<Content> contentList2 = new List<Content>(byUuids.Count);
-      foreach (Content content in (IEnumerable<Content>) byUuids)
+      List<Content> folderList = new List<Content>(byUuids.Count);
+      foreach (Content content in byUuids)
       {
         content.IsNew = ContentUtil.IsNewInPage(content, loginInfo);
         // PublicationBeginAt and PublicationEndAt are read with .Value, so a content without
         // either date throws here. A begin date of 0001-01-01 moves to 0001-01-02, and an end date
         // of 9999-12-31 moves to 9999-12-30, so both stay one day inside the DateTime range.
         if (content.PublicationBeginAt.Value.Year == 1 && content.PublicationBeginAt.Value.Month == 1 && content.PublicationBeginAt.Value.Day == 1)
-          content.PublicationBeginAt = new System.DateTime?(content.PublicationBeginAt.Value.AddDays(1.0));
+          content.PublicationBeginAt = content.PublicationBeginAt.Value.AddDays(1.0);
         if (content.PublicationEndAt.Value.Year == 9999 && content.PublicationEndAt.Value.Month == 12 && content.PublicationEndAt.Value.Day == 31)
-          content.PublicationEndAt = new System.DateTime?(content.PublicationEndAt.Value.AddDays(-1.0));
+          content.PublicationEndAt = content.PublicationEndAt.Value.AddDays(-1.0);
         // Items are split by IsFolder, not by the list their id came from, and each list keeps the
         // order GetByUuids returned.
         if (content.IsFolder)
-          contentList2.Add(content);
+          folderList.Add(content);
         else
           contentList.Add(content);
       }
       return new ActionLoadContentsInfo.LoadContentsInfoResult()
       {
-        Contents = (IList<Content>) contentList,
-        Folders = (IList<Content>) contentList2
+        Contents = contentList,
+        Folders = folderList
       };
     }
 

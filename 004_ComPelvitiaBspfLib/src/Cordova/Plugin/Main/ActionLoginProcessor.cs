@@ -27,27 +27,27 @@ namespace Com.Pelvitia.Bspf.Lib.Cordova.Plugin.Main
     {
       BasicActionArgument<ActionLoginProcessor.LoginArgument> arg = PluginUtil.ParseCommandOption<ActionLoginProcessor.LoginArgument>(args);
       // Only the login name is logged, never the password.
-      ActionLoginProcessor.Logger.Info((object) string.Format("Try login login name is '{0}'.", (object) arg.Argument.LoginName));
-      User user = (User) null;
+      ActionLoginProcessor.Logger.Info(string.Format("Try login login name is '{0}'.", arg.Argument.LoginName));
+      User user = null;
       try
       {
         user = await this.Context.PersistenceManager.UserCacheManager.TryLogin(arg.Argument.LoginName, arg.Argument.Password);
       }
       catch (LoginFailureException ex)
       {
-        return (IActionResponse) new BasicActionResponse<object>((IActionArgument) arg)
+        return new BasicActionResponse<object>(arg)
         {
           Status = new ActionResponseStatus()
           {
             Code = (ActionResponseStatusCode) ex.StatusCode,
-            Message = ((Exception) ex).Message
+            Message = ex.Message
           }
         };
       }
       if (user == null)
       {
-        ActionLoginProcessor.Logger.Warn((object) "Login failure as user not found from the input information.");
-        return (IActionResponse) new BasicActionResponse<object>((IActionArgument) arg)
+        ActionLoginProcessor.Logger.Warn("Login failure as user not found from the input information.");
+        return new BasicActionResponse<object>(arg)
         {
           Status = new ActionResponseStatus()
           {
@@ -56,16 +56,11 @@ namespace Com.Pelvitia.Bspf.Lib.Cordova.Plugin.Main
           }
         };
       }
-      ActionLoginProcessor.Logger.Info((object) string.Format("Offline login (user: {0}).", (object) user.LoginName));
+      ActionLoginProcessor.Logger.Info(string.Format("Offline login (user: {0}).", user.LoginName));
       UserServerSetting userServerSetting = this.Context.PersistenceManager.ServerCacheManager.GetUserServerSetting(user, this.Context.Server);
-      IUserCacheManager userCacheManager = this.Context.PersistenceManager.UserCacheManager;
-      int? tenantId = user.TenantId;
       // TenantId is read with .Value, so a cached user with no tenant throws here instead of
       // failing the login.
-      int tenantId1 = tenantId.Value;
-      int id = this.Context.Server.Id;
-      int num = 1;
-      TenantServerSetting serverSetting = userCacheManager.SelectTenantServerSetting(tenantId1, id, num != 0);
+      TenantServerSetting serverSetting = this.Context.PersistenceManager.UserCacheManager.SelectTenantServerSetting(user.TenantId.Value, this.Context.Server.Id, true);
       // The tenant from the server setting is used only when the user has none. Without it,
       // UpdateSettings would find no tenant and reset auto-login.
       if (serverSetting != null && user.Tenant == null)
@@ -75,17 +70,17 @@ namespace Com.Pelvitia.Bspf.Lib.Cordova.Plugin.Main
       // context.LoginInfo.
       this.Context.ChangeLoginInfo(loginUserDto);
       this.UpdateSettings(this.Context);
-      user.LastLoginOfflineAt = new System.DateTime?(System.DateTime.Now);
+      user.LastLoginOfflineAt = System.DateTime.Now;
       // The last offline login time is saved before the start page is checked. A login that then
       // fails still leaves this time, the login info and the settings changed.
       this.Context.PersistenceManager.UserCacheManager.RegisterOrUpdateUser(user, false);
       // Offline login works only if the server's start page folder is already cached for this user
       // and server. Otherwise it is reported as an auth failure.
-      Content contentEntity = this.Context.PersistenceManager.ContentCacheManager.GetContent(ContentUtil.GetUuidOfFolder(this.Context.Server.ContentIdOfStartPage), loginUserDto, new int?(this.Context.Server.Id));
+      Content contentEntity = this.Context.PersistenceManager.ContentCacheManager.GetContent(ContentUtil.GetUuidOfFolder(this.Context.Server.ContentIdOfStartPage), loginUserDto, this.Context.Server.Id);
       if (contentEntity == null)
       {
-        ActionLoginProcessor.Logger.Info((object) "Top page cache is not found.");
-        return (IActionResponse) new BasicActionResponse<object>((IActionArgument) arg)
+        ActionLoginProcessor.Logger.Info("Top page cache is not found.");
+        return new BasicActionResponse<object>(arg)
         {
           Status = new ActionResponseStatus()
           {
@@ -94,7 +89,7 @@ namespace Com.Pelvitia.Bspf.Lib.Cordova.Plugin.Main
           }
         };
       }
-      return (IActionResponse) new BasicActionResponse<object>((IActionArgument) arg);
+      return new BasicActionResponse<object>(arg);
     }
 
     /// <summary>
