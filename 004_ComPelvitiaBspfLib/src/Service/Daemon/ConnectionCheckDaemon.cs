@@ -145,7 +145,7 @@ namespace Com.Pelvitia.Bspf.Lib.Service.Daemon
 			}
 			catch(BspfWebException ex)
 			{
-				if(ex.StatusCode == 401)
+				if(ex.IsUnauthorized)
 				{
 					//ステータスが変わる瞬間のスレッド遅延で、logout した良性のアクセストークンが残る場合があり回避
 					this._expiredAccessToken = cmsIf.AccessToken;
