@@ -1,4 +1,4 @@
-// Stand-in for the native document engine behind 008_DocViewerEngineRuntime (the glue object, its
+// Stand-in for the native document engine behind DocViewerEngineRuntime (the glue object, its
 // Access_* view state and the native runtime helpers of the mixed-mode module). The engine itself, a
 // renderer, is not rebuilt: this keeps the state that DocVEngine sets and reads, opens no document
 // and renders nothing.

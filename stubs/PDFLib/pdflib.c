@@ -1,10 +1,10 @@
 /*
- * Stand-in for PDFLib.dll, the PDF rendering engine behind 014_PDFViewerEngineRuntime (not in the repo).
- * It implements the functions that 014 imports: it keeps the document bytes it is given, takes the page
- * count and page sizes from the PDF's own page objects (/Type /Page, /MediaBox), refuses a file that is
- * not a PDF and an encrypted one opened without a password, and "renders" every page blank (white).
- * Handles are small numbers; where 014 reads a handle through a 32-bit address, the address points
- * into a block mapped below 4 GiB.
+ * Stand-in for PDFLib.dll, the PDF rendering engine behind PDFViewerEngineRuntime (not in the repo).
+ * It implements the functions that PDFViewerEngineRuntime imports: it keeps the document bytes it is
+ * given, takes the page count and page sizes from the PDF's own page objects (/Type /Page, /MediaBox),
+ * refuses a file that is not a PDF and an encrypted one opened without a password, and "renders" every
+ * page blank (white). Handles are small numbers; where PDFViewerEngineRuntime reads a handle through a
+ * 32-bit address, the address points into a block mapped below 4 GiB.
  * Build: gcc -shared -fPIC -o libPDFLib.so pdflib.c
  */
 #define _GNU_SOURCE
@@ -27,7 +27,7 @@ static File arrays[MAX_HANDLES];    /* byte arrays registered by name */
 static Doc docs[MAX_HANDLES];
 static Page pages[MAX_HANDLES];
 static Bitmap bitmaps[MAX_HANDLES];
-static int32_t *slots;              /* below 4 GiB: 014 reads handles through 32-bit addresses */
+static int32_t *slots;              /* below 4 GiB: PDFViewerEngineRuntime reads handles through 32-bit addresses */
 static int next_slot;
 
 static int32_t slot_for(int handle)

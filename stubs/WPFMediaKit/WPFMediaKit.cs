@@ -1,5 +1,5 @@
-// Stand-in for WPFMediaKit, the DirectShow video capture library that 001's camera preview uses and that
-// no package registry serves. A device library is not rebuilt: this one finds no capture device, so the
+// Stand-in for WPFMediaKit, the DirectShow video capture library that WPCordovaClassLib's camera preview
+// uses and that no package registry serves. A device library is not rebuilt: this one finds no capture device, so the
 // preview window reports "no camera" and closes, and no frame is ever sampled.
 using System;
 using System.Windows;

@@ -1,6 +1,6 @@
 // Stand-in for the mshtml COM interop assembly (Microsoft.mshtml), which no package registry serves. It
-// declares only the members that 002's obsolete BspfWebBrowser uses; on Windows the browser's document
-// object implements the real interfaces.
+// declares only the members that Com.Pelvitia.Bspf.Lib.ControlWpf's obsolete BspfWebBrowser uses; on
+// Windows the browser's document object implements the real interfaces.
 namespace mshtml
 {
 	public interface HTMLDocument
