@@ -117,16 +117,15 @@ namespace Com.Pelvitia.Bspf.Lib.Logic {
       }
       // The login is captured after the fallback above, so saving uses the same login as the
       // download.
-      var login2 = arg.LoginInfo;
+      var login = arg.LoginInfo;
 
-      var taskResult = await this.CmsInterface.DownloadContent(arg);
-      ContentDownloadingResult result = taskResult;
+      ContentDownloadingResult result = await this.CmsInterface.DownloadContent(arg);
       if (result.Archive == null) {
         return dbContent;
       }
       var archive = result.Archive;
 
-      var rtn = await this.SaveAndRegisterContent(login2, archive);
+      var rtn = await this.SaveAndRegisterContent(login, archive);
 
       return rtn;
     }
@@ -218,19 +217,15 @@ namespace Com.Pelvitia.Bspf.Lib.Logic {
         return c;
       }
 
-      IContentFileSystem fs = null;
-      fs = await this.Context.ContentFileSystemManager.CreateFileSystem(file, login, this.Server);
+      IContentFileSystem fs = await this.Context.ContentFileSystemManager.CreateFileSystem(file, login, this.Server);
 
       try {
         if (fs == null) {
           // Returns null rather than the old content when the archive cannot be opened.
           return await Task.Run(FUNC_NULL);
         }
-        var fs2 = this.Context.ContentFileSystemManager;
-        var id = c.ContentUuid;
-        var f = file;
         var manifest = await fs.CreateManifest();
-        Content newDbContent = await fs2.Save(id, f, manifest, login, this.Server);
+        Content newDbContent = await this.Context.ContentFileSystemManager.Save(c.ContentUuid, file, manifest, login, this.Server);
 
         return newDbContent;
       } finally {
