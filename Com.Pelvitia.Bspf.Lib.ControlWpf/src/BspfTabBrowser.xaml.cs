@@ -189,11 +189,7 @@ namespace Com.Pelvitia.Bspf.Lib.ControlWpf
             {
                 Logger.Error("Error has occurred in disposing context.", ex);
             }
-            var disposableView = wv as IDisposable;
-            if (disposableView != null)
-            {
-                disposableView.Dispose();
-            }
+            // Disposing the host also disposes its child, the web view.
             webViewHost.Dispose();
 
 
