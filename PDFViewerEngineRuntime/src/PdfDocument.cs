@@ -183,10 +183,6 @@ namespace PDFViewerEngineRuntime
 			{
 				PdfLibWrapper.FSFileReadRelease(reader);
 				readers.Remove(dHandle.pointer);
-				if (fileRead == reader)
-				{
-					fileRead = 0;
-				}
 			}
 			return true;
 		}
