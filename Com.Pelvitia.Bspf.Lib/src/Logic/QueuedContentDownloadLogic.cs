@@ -56,20 +56,19 @@ namespace Com.Pelvitia.Bspf.Lib.Logic
             if (!PrepareForExecuting(ds)) {
                 return;
             }
+            IDownloadStateManager manager = Context.PersistenceManager.DownloadStateManager;
             LoginUserDto login = CreateLoginInfo(ds);
             // A missing user or server finishes the record as failed and counts it in its batch
             // before returning.
             if (login == null) {
-                ProcessFinished(ds, Context.PersistenceManager.DownloadStateManager, false, null);
+                ProcessFinished(ds, manager, false, null);
                 return;
             }
             Server server = CreateServerInfo(ds);
             if (server == null) {
-                ProcessFinished(ds, Context.PersistenceManager.DownloadStateManager, false, null);
+                ProcessFinished(ds, manager, false, null);
                 return;
             }
-
-            IDownloadStateManager manager = Context.PersistenceManager.DownloadStateManager;
 
             // load cache
             success = false;
