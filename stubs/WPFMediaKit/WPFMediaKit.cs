@@ -1,6 +1,6 @@
 // Stand-in for WPFMediaKit, the DirectShow video capture library that WPCordovaClassLib's camera preview
-// uses and that no package registry serves. A device library is not rebuilt: this one finds no capture device, so the
-// preview window reports "no camera" and closes, and no frame is ever sampled.
+// uses and that no package registry serves. A device library is not rebuilt: this one finds no capture
+// device, so the preview window reports "no camera" and closes, and no frame is ever sampled.
 using System;
 using System.Windows;
 using System.Windows.Controls;
