@@ -80,6 +80,20 @@ namespace Bspf.Tests
 			var zipFs = service.WebServer.CreateFileSystem(new FileInfo(zip));
 			Assert.Equal(HttpStatusCode.OK, (await http.GetAsync(zipFs.GetRelativeUri("prices.txt"))).StatusCode);
 			Assert.Equal(HttpStatusCode.NotFound, (await http.GetAsync(zipFs.GetRelativeUri("missing.txt"))).StatusCode);
+
+			// An entry over the stream threshold is streamed, and the package is released after the reply.
+			using (var archive = System.IO.Compression.ZipFile.Open(zip, System.IO.Compression.ZipArchiveMode.Update))
+			using (var w = new StreamWriter(archive.CreateEntry("big.txt").Open())) w.Write(new string('x', 100));
+			((Com.Pelvitia.Bspf.Lib.Service.Http.ZipFileRequestHandler)service.WebServer.RequestHandler).ThresholdLengthUseStream = 10;
+			var big = new Uri(zipFs.GetRelativeUri("big.txt"));
+			using (var tcp = new System.Net.Sockets.TcpClient(big.Host, big.Port))
+			{
+				var request = System.Text.Encoding.ASCII.GetBytes("GET " + big.PathAndQuery + " HTTP/1.1\r\n\r\n");
+				tcp.GetStream().Write(request, 0, request.Length);
+				// The server closes the connection once it has disposed the reply.
+				Assert.EndsWith(new string('x', 100), new StreamReader(tcp.GetStream()).ReadToEnd());
+			}
+			File.Open(zip, FileMode.Open, FileAccess.ReadWrite, FileShare.None).Dispose();
 		}
 
 		[Fact]

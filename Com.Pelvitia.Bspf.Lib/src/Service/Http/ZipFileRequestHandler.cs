@@ -314,11 +314,11 @@ namespace Com.Pelvitia.Bspf.Lib.Service.Http
                     Logger.Info("The content size is over " + this.ThresholdLengthUseStream + " bytes, so StreamContent is used.");
 
                     // This archive is not disposed here, because the returned stream content still
-                    // reads from the entry.
+                    // reads from the entry; the entry's stream disposes it with the content.
                     ZipArchive archive = new ZipArchive(new BufferedStream(fi.OpenRead()));
                     var entry = archive.GetEntry(relPath);
                     bool isPartial = false;
-                    Stream zs = new BufferedStream(entry.Open());
+                    Stream zs = new BufferedStream(new ArchiveEntryStream(archive, entry.Open()));
                     content = Com.Pelvitia.Bspf.Lib.Util.HttpUtil.CreateStreamContentAndSetupRangeResponseTo(req, zs, entry.Length, this.SizeForcePart, out isPartial,
                         this.ThresholdLengthUseStream);
                     if (isPartial)
@@ -360,6 +360,42 @@ namespace Com.Pelvitia.Bspf.Lib.Service.Http
                 res.StatusCode = HttpStatusCode.PartialContent;
             }
             return content;
+        }
+
+        /// <summary>
+        /// Stream of an archive entry that disposes its archive with it
+        /// </summary>
+        private class ArchiveEntryStream : Stream
+        {
+            private readonly ZipArchive archive;
+            private readonly Stream stream;
+
+            public ArchiveEntryStream(ZipArchive archive, Stream stream)
+            {
+                this.archive = archive;
+                this.stream = stream;
+            }
+
+            public override bool CanRead { get { return true; } }
+            public override bool CanSeek { get { return false; } }
+            public override bool CanWrite { get { return false; } }
+            public override long Length { get { throw new NotSupportedException(); } }
+            public override long Position { get { throw new NotSupportedException(); } set { throw new NotSupportedException(); } }
+            public override void Flush() { }
+            public override int Read(byte[] buffer, int offset, int count) { return stream.Read(buffer, offset, count); }
+            public override long Seek(long offset, SeekOrigin origin) { throw new NotSupportedException(); }
+            public override void SetLength(long value) { throw new NotSupportedException(); }
+            public override void Write(byte[] buffer, int offset, int count) { throw new NotSupportedException(); }
+
+            protected override void Dispose(bool disposing)
+            {
+                if (disposing)
+                {
+                    stream.Dispose();
+                    archive.Dispose();
+                }
+                base.Dispose(disposing);
+            }
         }
     }
 }
