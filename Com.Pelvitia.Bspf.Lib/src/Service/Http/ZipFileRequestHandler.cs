@@ -325,9 +325,8 @@ namespace Com.Pelvitia.Bspf.Lib.Service.Http
                     {
                         res.StatusCode = HttpStatusCode.PartialContent;
                     }
-                    // Sets the full entry length even when the response is partial, unlike
-                    // CreateHttpContent, which uses the part size.
-                    content.Headers.ContentLength = entry.Length;
+                    // A partial response declares the part size, as CreateHttpContent does.
+                    content.Headers.ContentLength = isPartial ? this.SizeForcePart : entry.Length;
                 }
                 string fileName = System.IO.Path.GetFileName(relPath);
                 MediaTypeHeaderValue mediaValue;
