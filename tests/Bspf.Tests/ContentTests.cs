@@ -74,6 +74,21 @@ namespace Bspf.Tests
 		}
 
 		[Fact]
+		public async Task ReloadMarksChangedContentsUpdatable()
+		{
+			var service = await env.StartLoggedIn();
+			var context = service.ContextMain;
+			var folder = await new ContentSaveLogic(context).Execute("f-1", context.LoginInfo);
+			await new ContentSaveLogic(context).Execute("c-101", context.LoginInfo);
+			File.AppendAllText(Path.Combine(env.DataDir, "items", "c-101", "index.html"), "<!-- changed -->");
+
+			await new ContentReloadLogic(context).ReloadFolder(folder);
+
+			var cached = context.PersistenceManager.ContentCacheManager.GetContent("c-101", context.LoginInfo, context.Server.Id);
+			Assert.Equal(ContentStatus.Updatable.Code, cached.ContentStatus);
+		}
+
+		[Fact]
 		public async Task WithdrawnAndExpiredContentsAreRemoved()
 		{
 			var service = await env.StartLoggedIn();

@@ -51,7 +51,7 @@ namespace Com.Pelvitia.Bspf.Lib.Logic
                 .Take(1000)
                 .ToList();
 
-            UpdateContentsStatus(updatableContents);
+            await UpdateContentsStatus(updatableContents);
             // グリッドを更新する
             await Context.WebViewManager.LoadTopPage(false);
         }
@@ -73,7 +73,7 @@ namespace Com.Pelvitia.Bspf.Lib.Logic
                 .Take(1000)
                 .ToList();
 
-            UpdateContentsStatus(updatableContents);
+            await UpdateContentsStatus(updatableContents);
 
             return await UpdateNewArrivalList();
         }
@@ -94,10 +94,9 @@ namespace Com.Pelvitia.Bspf.Lib.Logic
                 .Take(1000)
                 .ToList();
 
-            UpdateContentsStatus(updatableContents);
+            await UpdateContentsStatus(updatableContents);
 
-            // The folder view is reloaded from the local cache after the status check is started,
-            // not after it finishes.
+            // The folder view is reloaded from the local cache after the status check finishes.
             await Execute(folder.ContentUuid, Context.LoginInfo, folder, false);
             return folder;
         }
@@ -107,7 +106,7 @@ namespace Com.Pelvitia.Bspf.Lib.Logic
         /// </summary>
         /// <param name="contents">チェック対象コンテンツ</param>
         /// <returns></returns>
-        public async void UpdateContentsStatus(IList<Content> contents)
+        public async Task UpdateContentsStatus(IList<Content> contents)
         {
             try
             {
