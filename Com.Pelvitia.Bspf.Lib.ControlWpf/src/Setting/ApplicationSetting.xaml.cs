@@ -1002,8 +1002,8 @@ namespace Com.Pelvitia.Bspf.Lib.ControlWpf.Setting
         /// </summary>
         private void initFlag()
         {
-            // Clearing the baseline makes the next Initialize reread the now-saved level.
-            this.initLogLevel = null;
+            // The now-saved level becomes the baseline that later selections are compared with.
+            this.initLogLevel = this.Context.Settings.LogLevel.ToLower();
             this.waitModechangeFlag = false;
             this.jnlKeepDayschangeFlag = false;
             this.logLevelchangeFlag = false;
