@@ -4,6 +4,7 @@ using Com.Pelvitia.Bspf.Lib.Dto;
 using Com.Pelvitia.Bspf.Lib.Persistence.Entity;
 using System;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 
 namespace Com.Pelvitia.Bspf.Lib.Logic
@@ -20,8 +21,9 @@ namespace Com.Pelvitia.Bspf.Lib.Logic
 
         /// <summary>
         /// Returns true when the signed-in user id differs from the one held before the refresh.
+        /// A refresh cancelled by a newer one changes nothing in the context.
         /// </summary>
-        public async Task<bool> Update()
+        public async Task<bool> Update(CancellationToken token)
         {
             try
             {
@@ -34,6 +36,7 @@ namespace Com.Pelvitia.Bspf.Lib.Logic
                 // that case.
                 throw e;
             }
+            token.ThrowIfCancellationRequested();
 
             // Captured before ChangeLoginInfo so the user change can still be detected afterwards.
             var oldInfo = Context.LoginInfo;

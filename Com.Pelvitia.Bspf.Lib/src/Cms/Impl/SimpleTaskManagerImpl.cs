@@ -151,9 +151,9 @@ namespace Com.Pelvitia.Bspf.Lib.Cms.Impl
                         {
                             try
                             {
-                                await logic.Update();
+                                await logic.Update(tokenSource.Token);
                             }
-                            catch (TaskCanceledException)
+                            catch (OperationCanceledException)
                             {
                                 Logger.Info("LoginInfoUpdating has been cancelled.");
                             }
